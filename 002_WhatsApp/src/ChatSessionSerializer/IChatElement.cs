@@ -1,0 +1,10 @@
+namespace ChatSessionSerializer
+{
+    /// <summary>
+    /// Lets a chat item expose itself as a ChatSessionSerializer Element.
+    /// </summary>
+    public interface IChatElement
+    {
+        Element GetElement();
+    }
+}

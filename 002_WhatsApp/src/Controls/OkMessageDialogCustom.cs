@@ -1,0 +1,107 @@
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using TS.UI.Controls;
+using MessageBoxButton = TS.UI.Controls.MessageBoxButton;
+using MessageBoxResult = TS.UI.Controls.MessageBoxResult;
+
+namespace WhatsApp.Controls
+{
+    /// <summary>
+    /// Message dialog with one OK button whose caption the caller supplies. The result is read once
+    /// the modal dialog closes.
+    /// </summary>
+    public class OkMessageDialogCustom : MessageDialog
+    {
+        // Fields
+        private Button okButton;
+
+        // Properties
+        public Button Okbutton
+        {
+            get
+            {
+                // Built once on first access, so the style and caption set later land on the same
+                // button the dialog shows.
+                if (this.okButton == null)
+                {
+                    this.okButton = base.CreateCloseDialogButton(Application.Current.FindResource("btn_ok").ToString(), true, false, MessageBoxResult.OK);
+                }
+                return this.okButton;
+            }
+        }
+
+        // Methods
+        protected static IEnumerable<Button> GetButtons(OkMessageDialogCustom owner, MessageBoxButton button)
+        {
+            // The button argument is ignored. This always yields exactly the cached OK button.
+            yield return owner.Okbutton;
+        }
+
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+        }
+
+        protected override void SetButtonStyle(MessageBoxButton button)
+        {
+
+            if (button == MessageBoxButton.OK)
+            {
+                this.Okbutton.Style = Application.Current.TryFindResource("messageDialog_okButtonStyle") as Style;
+            }
+        }
+
+        /// <summary>
+        /// This overload hands the dialog out through outDialog before ShowDialog blocks, so the
+        /// caller holds it while it is still open.
+        /// </summary>
+        public static MessageBoxResult ShowMessage(string text, string title, string txtButton, MessageBoxImage image, out OkMessageDialogCustom outDialog, Window owner = null)
+        {
+            OkMessageDialogCustom dialog = new OkMessageDialogCustom
+            {
+                Title = title,
+                Content = new BBCodeBlock { BBCode = text, TextWrapping = TextWrapping.Wrap }
+            };
+            var win = dialog;
+            if (owner != null)
+            {
+                win.Owner = owner;
+            }
+            win.SetIcon(image);
+            win.SetButtonStyle(MessageBoxButton.OK);
+            win.Buttons = GetButtons(win, MessageBoxButton.OK);
+            // Buttons enumerates the cached button, so the caption set here stays on the button
+            // that is shown.
+            foreach (var btn in win.Buttons)
+            {
+                btn.Content = txtButton;
+            }
+            outDialog = win;
+            win.ShowDialog();
+            return win.MessageBoxResult;
+        }
+        public static MessageBoxResult ShowMessage(string text, string title, string txtButton, MessageBoxImage image, Window owner = null)
+        {
+            OkMessageDialogCustom dialog = new OkMessageDialogCustom
+            {
+                Title = title,
+                Content = new BBCodeBlock { BBCode = text, TextWrapping = TextWrapping.Wrap }
+            };
+            var win = dialog;
+            if (owner != null)
+            {
+                win.Owner = owner;
+            }
+            win.SetIcon(image);
+            win.SetButtonStyle(MessageBoxButton.OK);
+            win.Buttons = GetButtons(win, MessageBoxButton.OK);
+            foreach (var btn in win.Buttons)
+            {
+                btn.Content = txtButton;
+            }
+            win.ShowDialog();
+            return win.MessageBoxResult;
+        }
+    }
+}
