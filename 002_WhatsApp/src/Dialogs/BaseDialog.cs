@@ -34,6 +34,7 @@ namespace WhatsApp.Dialogs
                 {
                     Source = new Uri(uriString, UriKind.RelativeOrAbsolute)
                 };
+                dictionaries.Add(_currentRd);
             }
             else
             {

@@ -4,19 +4,14 @@ using System.Windows;
 using System.Windows.Shell;
 using TS.UI;
 using System.Windows.Controls;
-using TS.UserControls;
 using System.Windows.Media.Animation;
 using System.Resources;
 using TS.UI.Controls;
-using WhatsApp.DataSerializer;
 using WhatsApp.Models;
-using WhatsApp.Decrypt;
 using ChatSessionSerializer;
-using ProgressIndicationSerializer;
-using ChatAttachmentFileProc;
 using WhatsApp.Models.BackupWhatsApp;
 using System.Windows.Threading;
-using AndroidWhatsAppBackupAndRestore;
+using NSAndroidWhatsAppBackupAndRestore;
 using System.ComponentModel.Design;
 
 namespace WhatsApp.Dialogs

@@ -2,7 +2,6 @@ using ChatSessionSerializer;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TS.Utility;
 using System.Windows.Media;
 using System.IO;
 using System.Text;

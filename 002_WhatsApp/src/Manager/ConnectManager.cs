@@ -1,7 +1,6 @@
 using System.IO;
 using System;
 using AndroidProc;
-using TS.UI.ViewModels;
 using WhatsApp.Helper;
 using System.Windows;
 using System.Windows.Threading;
@@ -254,7 +253,7 @@ namespace WhatsApp.Manager
             //4.4K /sdcard/WhatsApp/Media;
             //to transform to long
             string strsize = string.Empty;
-            if (service.AdbGetTargetDirectorySize(WhatsappMedia, out strsize) == AdbSdkError.SdkE_Success && !string.IsNullOrEmpty(strsize))
+            if (service.AdbGetTargetDirectorySize(WhatsappMedia, out strsize) == AdbSdkError.AdbSdkSucceed && !string.IsNullOrEmpty(strsize))
             {
                 // G is checked before K and M, so text containing G is always read as gigabytes.
                 if (strsize.Contains("G"))

@@ -1,7 +1,6 @@
 using AndroidProc;
 using System.Windows;
 using TS.UI.Presentations;
-using WhatsApp.Device;
 using WhatsApp.Helper;
 using WhatsApp.Manager;
 using WhatsApp.Models;

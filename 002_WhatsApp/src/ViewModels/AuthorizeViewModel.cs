@@ -1,7 +1,6 @@
 using AndroidProc;
 using System;
 using TS.UI.Presentations;
-using WhatsApp.Device;
 using WhatsApp.Manager;
 
 namespace WhatsApp.ViewModels

@@ -13,7 +13,6 @@ using WhatsApp.Helper;
 using WhatsApp.Models;
 using System.IO;
 using System.IO.Ports;
-using AndroidProc.Model;
 using TS.UI;
 namespace WhatsApp.ViewModels
 {

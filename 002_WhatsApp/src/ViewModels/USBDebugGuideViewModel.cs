@@ -2,7 +2,6 @@ using AndroidProc;
 using System;
 using System.Windows;
 using TS.UI.Controls;
-using TS.UI.Launcher;
 using TS.UI.Presentations;
 using WhatsApp.Helper;
 using WhatsApp.Manager;

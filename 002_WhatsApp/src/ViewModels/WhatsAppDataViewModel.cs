@@ -22,8 +22,6 @@ using TS.UI.Converters;
 using TS.UI.Presentations;
 using Microsoft.Win32;
 using AndroidProc;
-using AndroidProc.Common;
-using AndroidProc.Common.Log;
 using AndroidWhatsApp;
 using WhatsApp;
 using WhatsApp.Controls;
@@ -34,7 +32,6 @@ using WhatsApp.Models;
 using WhatsApp.Protocols;
 using WhatsApp.Views;
 using WhatsApp.Views.Content;
-using WhatsApp.Settings;
 
 namespace WhatsApp.ViewModels
 {
@@ -936,8 +933,8 @@ namespace WhatsApp.ViewModels
                                 sessionInfo.ProfileImagePath = session.ProfileImagePath;
                                 // A NONE message previews its own content. Any other type starts
                                 // with the enum name as its text, and the switch replaces that for
-                                // the types it handles. TEXT and types not listed keep the enum
-                                // name.
+                                // the types it handles; TEXT previews its text. Types not listed
+                                // keep the enum name.
                                 if (lastChatMessage.Type == ChatMsgType.ANDROID_MSG_CONTENT_NONE)
                                 {
                                     sessionInfo.Info = lastChatMessage.Content;
@@ -953,6 +950,7 @@ namespace WhatsApp.ViewModels
                                             }
                                         case ChatMsgType.ANDROID_MSG_CONTENT_TEXT:
                                             {
+                                                sessionInfo.Info = lastChatMessage.Content;
                                                 break;
                                             }
                                         case ChatMsgType.ANDROID_MSG_CONTENT_PIC:
@@ -1229,7 +1227,7 @@ namespace WhatsApp.ViewModels
 
                                                 if (!File.Exists(contentpath))
                                                 {
-                                                    contentpath = AppDomain.CurrentDomain.BaseDirectory + @"config\defaultSticker.webp";
+                                                    contentpath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "config", "icons", "defaultSticker.webp");
                                                 }
 
                                                 item.Thumb_path= contentpath;
@@ -2263,7 +2261,7 @@ namespace WhatsApp.ViewModels
                             this.CanNavigate = true;
 
                             // GetCurrentInfo must not return null here.
-                            if (ConnectManager.GetInstance().GetCurrentInfo().Status != DeviceStatus.OnLine)
+                            if (ConnectManager.GetInstance().GetCurrentInfo().Status != DeviceStatus.Authorized_Connect)
                             {
                                 NavigationCommands.BrowseBack.Execute("/WhatsApp;component/Views/UnConnectedView.xaml", _view as ModernFrame);
                                 ConnectManager.GetInstance().StartDeviceConnect(false);                          
@@ -2435,7 +2433,7 @@ namespace WhatsApp.ViewModels
                             // file copies fill 50 to 100. For chats only, the step value is capped
                             // at 100. _stopExport is passed by reference so a stop request reaches
                             // the HTML writer while it runs.
-                            ChatSessionSerializer.ItemSessionToHtml(htmlPath, _selectedChatsessions, DeviceModel, ref this._stopExport, this.GetLanguageString,
+                            WhatsApp.Helper.ChatSessionSerializer.ItemSessionToHtml(htmlPath, _selectedChatsessions, DeviceModel, ref this._stopExport, this.GetLanguageString,
                                 (progress) =>
                                 {
                                     if (_selectedFiles.Count==0)

@@ -3,7 +3,6 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using WhatsApp.Ex;
 
 namespace WhatsApp.Views
 {

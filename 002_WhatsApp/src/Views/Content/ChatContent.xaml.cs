@@ -10,7 +10,6 @@ using TS.UI.Presentations;
 using WhatsApp.Helper;
 using WhatsApp.Manager;
 using WhatsApp.Models;
-using WhatsApp.Views.SubForms;
 
 namespace WhatsApp.Views.Content
 {

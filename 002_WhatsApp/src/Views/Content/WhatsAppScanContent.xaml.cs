@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using TS.UI.Presentations;
 using WhatsApp.Helper;
-using static WhatsApp.Models.AndroidBackupRestore;
 
 
 namespace WhatsApp.Views.Content
