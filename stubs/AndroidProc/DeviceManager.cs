@@ -26,13 +26,18 @@ namespace AndroidProc
 
         internal string DevicesFolder { get; set; }
 
+        /// <summary>
+        /// Starts (or restarts) the watching; the phones present are reported afresh at the first look,
+        /// about a second later, as ADB takes a moment to find them.
+        /// </summary>
         internal void Start()
         {
             lock (_lock)
             {
+                _devices.Clear();
                 if (_timer == null)
                 {
-                    _timer = new Timer(_ => Scan(), null, 0, 1000);
+                    _timer = new Timer(_ => Scan(), null, 1000, 1000);
                 }
             }
         }
