@@ -78,20 +78,10 @@ namespace ChatSessionSerializer
         }
     }
 
-    public class VideoSession : IChatElement
+    public class VideoSession : FileSession
     {
-        private readonly string _text;
-        private readonly string _direction;
-
-        public VideoSession(string fileName, string size, string direction)
+        public VideoSession(string fileName, string size, string direction) : base("[Video] ", fileName, size, direction)
         {
-            _text = "[Video] " + fileName + " (" + size + ")";
-            _direction = direction;
-        }
-
-        public Element GetElement()
-        {
-            return HtmlPath.Block(_text, _direction);
         }
     }
 
@@ -100,9 +90,13 @@ namespace ChatSessionSerializer
         private readonly string _text;
         private readonly string _direction;
 
-        public FileSession(string fileName, string size, string direction)
+        public FileSession(string fileName, string size, string direction) : this("[File] ", fileName, size, direction)
         {
-            _text = "[File] " + fileName + " (" + size + ")";
+        }
+
+        protected FileSession(string kind, string fileName, string size, string direction)
+        {
+            _text = kind + fileName + " (" + size + ")";
             _direction = direction;
         }
 

@@ -48,10 +48,7 @@ namespace RecordOnceSerializer
             info.SerialNumber = info.SerialNumber ?? info.SerialKey;
             lock (Instance)
             {
-                var infos = JsonFile.Load<RecordOnceInfo>(FilePath);
-                infos.RemoveAll(sameRecord);
-                infos.Add(info);
-                JsonFile.Save(FilePath, infos);
+                JsonFile.Replace(FilePath, sameRecord, info);
                 return 0;
             }
         }
@@ -87,10 +84,7 @@ namespace BackupFileInfoSerializer
         {
             lock (Instance)
             {
-                var infos = JsonFile.Load<BackupFileInfo>(FilePath);
-                infos.RemoveAll(i => i.Path == info.Path);
-                infos.Add(info);
-                JsonFile.Save(FilePath, infos);
+                JsonFile.Replace(FilePath, i => i.Path == info.Path, info);
                 return 0;
             }
         }
@@ -99,9 +93,7 @@ namespace BackupFileInfoSerializer
         {
             lock (Instance)
             {
-                var infos = JsonFile.Load<BackupFileInfo>(FilePath);
-                infos.RemoveAll(i => i.Path == info.Path);
-                JsonFile.Save(FilePath, infos);
+                JsonFile.Replace<BackupFileInfo>(FilePath, i => i.Path == info.Path, null);
                 return 0;
             }
         }
@@ -125,8 +117,15 @@ namespace WhatsApp.Helper
             }
         }
 
-        public static void Save<T>(string path, List<T> items)
+        /// <summary>Drops the items that match and adds item in their place (none when it is null).</summary>
+        public static void Replace<T>(string path, Predicate<T> match, T item) where T : class
         {
+            var items = Load<T>(path);
+            items.RemoveAll(match);
+            if (item != null)
+            {
+                items.Add(item);
+            }
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllText(path, JsonConvert.SerializeObject(items, Formatting.Indented));
         }
