@@ -75,7 +75,7 @@ namespace AndroidProc
             return AdbSdkError.AdbSdkSucceed;
         }
 
-        /// <summary>The size of a device folder as "du -h" prints it, e.g. 4.4K, 120M, 2.5G.</summary>
+        /// <summary>The size of a device folder or file as "du -h" prints it, e.g. 4.4K, 120M, 2.5G.</summary>
         public AdbSdkError AdbGetTargetDirectorySize(string remotePath, out string size)
         {
             size = string.Empty;
@@ -83,12 +83,13 @@ namespace AndroidProc
             {
                 return AdbSdkError.AdbSdkDeviceNotFound;
             }
-            var folder = new DirectoryInfo(LocalPath(remotePath));
-            if (!folder.Exists)
+            string path = LocalPath(remotePath);
+            var folder = new DirectoryInfo(path);
+            if (!folder.Exists && !File.Exists(path))
             {
                 return AdbSdkError.AdbSdkFileNotExist;
             }
-            double bytes = folder.EnumerateFiles("*", SearchOption.AllDirectories).Sum(f => f.Length);
+            double bytes = folder.Exists ? folder.EnumerateFiles("*", SearchOption.AllDirectories).Sum(f => f.Length) : new FileInfo(path).Length;
             string unit = "K";
             double value = bytes / 1024;
             if (value >= 1024)
