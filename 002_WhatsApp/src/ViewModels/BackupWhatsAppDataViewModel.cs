@@ -97,6 +97,9 @@ namespace WhatsApp.ViewModels
         {
             BackupRestoreErrorType result = _backupInstance.BackupWhatsApp(BackupManager.BackupDbFolder);
             LogHelper.WriteLog("BackupWhatsAppDataViewModel.RunBackup", "Backup ended with " + result);
+            // The engine no longer waits for the phone.
+            _deviceReconnect = null;
+            CloseDialog(_deviceStateDlg);
             string deviceBackupPath = Path.Combine(BackupManager.BackupDbFolder, _deviceBaseInfo.Serial);
             // A backup whose original app could not be put back still holds the data.
             if (result != BackupRestoreErrorType.ERROR_BACKUP_COMPLETE && !_reinstallFailed)
