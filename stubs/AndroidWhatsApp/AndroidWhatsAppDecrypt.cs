@@ -25,15 +25,12 @@ namespace AndroidWhatsApp
     public class AndroidWhatsAppDecrypt
     {
         private static volatile bool _stop;
-        private string _logDir;
-        private string _configDir;
 
         public event DecryptCompleteEventHandler DecryptCompleteEvent;
 
+        /// <summary>The stand-in writes no log and reads no configuration, so there is nothing to set up.</summary>
         public int CLIInitAndroidPackageData(string logDir, string configDir)
         {
-            _logDir = logDir;
-            _configDir = configDir;
             return 0;
         }
 
