@@ -1048,7 +1048,7 @@ namespace WhatsApp.ViewModels
                                             }
                                         case ChatMsgType.ANDROID_MSG_CONTENT_GROUP_CHANGE_SUBJECT:
                                             {
-                                                sessionInfo.Info = string.Format(GetLanguageString("whatapp_notice_one_attachment"), Util.SendId2Name(lastChatMessage.Send_id), lastChatMessage.Content);
+                                                sessionInfo.Info = string.Format(GetLanguageString("whatapp_notice_change_subject"), Util.SendId2Name(lastChatMessage.Send_id), lastChatMessage.Content);
                                                 break;
                                             }
 
