@@ -44,7 +44,13 @@ namespace AndroidProc
             _info = info;
         }
 
+        /// <summary>ADB works only with a phone that is there and has allowed this computer.</summary>
         private bool Online
+        {
+            get { return Present && (string)DeviceBaseInfo.ReadJson(_info.Folder)["Status"] == DeviceStatus.Authorized_Connect.ToString(); }
+        }
+
+        private bool Present
         {
             get { return _info != null && Directory.Exists(_info.Folder); }
         }
@@ -62,7 +68,7 @@ namespace AndroidProc
         /// <summary>Shows the phone's "Allow USB debugging?" prompt again; the phone folder's owner answers it.</summary>
         public AdbSdkError AdbAuthenticateShow()
         {
-            return Online ? AdbSdkError.AdbSdkSucceed : AdbSdkError.AdbSdkDeviceNotFound;
+            return Present ? AdbSdkError.AdbSdkSucceed : AdbSdkError.AdbSdkDeviceNotFound;
         }
 
         public AdbSdkError AdbCheckPackageApkExist(string packageName, ref bool exists)
@@ -150,8 +156,19 @@ namespace AndroidProc
             {
                 return AdbSdkError.AdbSdkFileNotExist;
             }
-            var copy = Task.Run(() => File.Copy(source, localPath, true));
-            return copy.Wait(timeout) ? AdbSdkError.AdbSdkSucceed : AdbSdkError.AdbSdkTimeout;
+            var copy = Task.Run(() =>
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(localPath)));
+                File.Copy(source, localPath, true);
+            });
+            try
+            {
+                return copy.Wait(timeout) ? AdbSdkError.AdbSdkSucceed : AdbSdkError.AdbSdkTimeout;
+            }
+            catch (AggregateException)
+            {
+                return AdbSdkError.AdbSdkUnknownError;
+            }
         }
 
         /// <summary>Copies an installed package's APK to a local file.</summary>

@@ -28,7 +28,7 @@ namespace AndroidProc
 
         /// <summary>
         /// Starts (or restarts) the watching; the phones present are reported afresh at the first look,
-        /// about a second later, as ADB takes a moment to find them.
+        /// three seconds later, as ADB's own start takes a few seconds.
         /// </summary>
         internal void Start()
         {
@@ -37,8 +37,9 @@ namespace AndroidProc
                 _devices.Clear();
                 if (_timer == null)
                 {
-                    _timer = new Timer(_ => Scan(), null, 1000, 1000);
+                    _timer = new Timer(_ => Scan());
                 }
+                _timer.Change(3000, 1000);
             }
         }
 

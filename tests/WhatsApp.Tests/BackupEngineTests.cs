@@ -102,23 +102,21 @@ namespace WhatsApp.Tests
         }
 
         [Fact]
-        public void APhoneThatGoesAwayIsWaitedForAndTheRunGoesOnWithTheDeviceHandedBack()
+        public void APhoneThatGoesOfflineIsWaitedForAndTheRunGoesOnWithTheDeviceHandedBack()
         {
             var engine = NewEngine();
-            var phoneFolder = Path.Combine(_config, "devices", "SER1");
-            var movedFolder = phoneFolder + ".away";
             engine.OperationAdvanceEvent += (s, stage) =>
             {
                 if (stage == CLIOperatorType.InstallLowApkOperatorType)
                 {
-                    Directory.Move(phoneFolder, movedFolder);
+                    new Phone(_config, "SER1", "Offline_Connect");
                 }
             };
             int waits = 0;
             engine.RequestDeviceRebootCompleteEvent += (s, reconnected) =>
             {
                 waits++;
-                Directory.Move(movedFolder, phoneFolder);
+                new Phone(_config, "SER1");
                 Assert.Equal(0, reconnected(Phone.Connect(_config)));
             };
 

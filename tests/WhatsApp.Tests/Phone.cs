@@ -50,7 +50,7 @@ namespace WhatsApp.Tests
                 manager.DeviceConnectedEvent += (s, e) => { info = e.Info; connected.Set(); };
                 service.Init(configFolder, "", "");
                 service.Start();
-                Assert.True(connected.Wait(5000));
+                Assert.True(connected.Wait(10000));
                 service.Stop();
             }
             return info;

@@ -35,20 +35,29 @@ namespace WhatsApp.Tests
 
             var data = Scan(backup);
 
-            Assert.Equal(2, data.Size);
+            Assert.Equal(3, data.Size);
             var chat = data.Chatsessions.Single(s => s.Jid == "111@s.whatsapp.net");
             Assert.Equal(WhatsAppSessionType.CHAT_NORMAL, chat.SessionType);
-            Assert.Equal(new[] { ChatMsgType.ANDROID_MSG_CONTENT_TEXT, ChatMsgType.ANDROID_MSG_CONTENT_PIC }, chat.ChatMessages.Select(m => m.Type));
+            Assert.Equal("Alice", chat.Subject);
+            Assert.Equal(new[] { ChatMsgType.ANDROID_MSG_CONTENT_TEXT, ChatMsgType.ANDROID_MSG_CONTENT_PIC, ChatMsgType.ANDROID_MSG_CONTENT_STICKER, ChatMsgType.ANDROID_MSG_CONTENT_CONTACT_CARD }, chat.ChatMessages.Select(m => m.Type));
             Assert.True(chat.ChatMessages[1].Is_from_me);
             Assert.Equal("/sdcard/WhatsApp/Media/WhatsApp Images/IMG-1.jpg", chat.ChatMessages[1].Media_path);
             Assert.Equal("2048", chat.ChatMessages[1].Media_size);
+            Assert.Equal(new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 }, File.ReadAllBytes(chat.ChatMessages[1].Thumb_path));
+            Assert.Equal(ChatDb.Card, chat.ChatMessages[3].Content);
             Assert.True(DateTime.TryParse(chat.ChatMessages[0].Send_date, System.Globalization.CultureInfo.CreateSpecificCulture("en-US"), System.Globalization.DateTimeStyles.None, out var sent));
             Assert.Equal(DateTimeOffset.FromUnixTimeMilliseconds(ChatDb.Day).LocalDateTime, sent);
             var group = data.Chatsessions.Single(s => s.Jid == "g1@g.us");
             Assert.Equal(WhatsAppSessionType.CHAT_GROUP, group.SessionType);
             Assert.Equal("Family", group.Subject);
             Assert.Equal("Bob", group.ChatMembers.Single(m => m.Jid == "222@s.whatsapp.net").MemberName);
-            Assert.Equal("Bob", group.ChatMessages.Single().Send_name);
+            Assert.Equal("Bob", group.ChatMessages[0].Send_name);
+            Assert.Equal(new[] { ChatMsgType.ANDROID_MSG_CONTENT_GROUP_CHANGE_SUBJECT, ChatMsgType.ANDROID_MSG_CONTENT_GROUP_LEFT }, group.ChatMessages.Skip(1).Select(m => m.Type));
+            Assert.Equal(new[] { "222@s.whatsapp.net", "Family" }, new[] { group.ChatMessages[1].Send_id, group.ChatMessages[1].Content });
+            Assert.Equal(new[] { "333@s.whatsapp.net" }, group.ChatMessages[2].System_Info);
+            var list = data.Chatsessions.Single(s => s.Jid == "555@broadcast");
+            Assert.Equal(WhatsAppSessionType.CHAT_BROADCAST, list.SessionType);
+            Assert.Equal(new[] { "Alice", null }, list.ChatMembers.Select(m => m.MemberName));
         }
 
         [Fact]
@@ -64,6 +73,7 @@ namespace WhatsApp.Tests
                         new ChatMessage { Send_date = "2024-01-02 10:00:00", Type = ChatMsgType.ANDROID_MSG_CONTENT_TEXT, Content = "second <b>", Send_id = "111@s.whatsapp.net" },
                         new ChatMessage { Send_date = "2024-01-01 10:00:00", Type = ChatMsgType.ANDROID_MSG_CONTENT_TEXT, Content = "first", Is_from_me = true },
                         new ChatMessage { Send_date = "2024-01-01 11:00:00", Type = ChatMsgType.ANDROID_MSG_CONTENT_NONE },
+                        new ChatMessage { Send_date = "2024-01-02 11:00:00", Type = ChatMsgType.ANDROID_MSG_CONTENT_CONTACT_CARD, Content = ChatDb.Card },
                     }
                 },
                 new Chatsession
@@ -91,6 +101,7 @@ namespace WhatsApp.Tests
             Assert.Contains("text-align: right;", html);
             Assert.Contains("margin: 10px 0; text-align: center;", html);
             Assert.Contains(">333 left</div>", html);
+            Assert.Contains("+49 15 11", html);
             Assert.DoesNotContain("2024-01-01 11:00:00", html);
         }
     }

@@ -1,5 +1,5 @@
 // Stand-in for the vCard library the module reads contact cards with (namespace VCardReader):
-// reads the FN and TEL lines of a card, unfolding continuation lines.
+// reads the FN and TEL lines of a card (also with a group prefix, "item1.TEL"), unfolding continuation lines.
 using System.Collections.Generic;
 using System.IO;
 
@@ -42,6 +42,7 @@ namespace VCardReader
                     continue;
                 }
                 string name = item.Substring(0, colon).Split(';')[0].ToUpperInvariant();
+                name = name.Substring(name.IndexOf('.') + 1);
                 string value = item.Substring(colon + 1);
                 if (name == "FN")
                 {
