@@ -240,7 +240,8 @@ namespace AndroidProc
             {
                 foreach (var file in databases.GetFiles())
                 {
-                    file.CopyTo(Path.Combine(target.FullName, file.Name), true);
+                    // Written afresh, as a backup makes its files at the time it runs.
+                    File.WriteAllBytes(Path.Combine(target.FullName, file.Name), File.ReadAllBytes(file.FullName));
                 }
             }
             return AdbSdkError.AdbSdkSucceed;

@@ -85,7 +85,7 @@ namespace WhatsApp.Tests
         }
 
         [Fact]
-        public void StopBackupWhatsAppEndsTheRunAndAnswersOutsideARequestAreRefused()
+        public void StopBackupWhatsAppEndsTheRunPuttingTheOriginalAppBackAndAnswersOutsideARequestAreRefused()
         {
             var engine = NewEngine();
             Assert.NotEqual(0, engine.RetryAfterFailed());
@@ -99,6 +99,7 @@ namespace WhatsApp.Tests
 
             Assert.Equal(BackupRestoreErrorType.ERROR_STOP_OPERATOR, engine.BackupWhatsApp(_backupFolder));
             Assert.False(Directory.Exists(Path.Combine(_backupFolder, "SER1", "apps")));
+            Assert.Equal("original app", File.ReadAllText(Path.Combine(_config, "devices", "SER1", "data", "app", "com.whatsapp", "base.apk")));
         }
 
         [Fact]

@@ -28,12 +28,14 @@ namespace NSAndroidWhatsAppBackupAndRestore
         /// <summary>
         /// Backs the phone's WhatsApp data up into backupFolder/&lt;serial&gt; on the calling thread:
         /// the installed APK is kept there, the older version goes on, its data is backed up
-        /// (apps/com.whatsapp/db) and the original APK goes back on.
+        /// (apps/com.whatsapp/db) and the original APK goes back on. Once the original was kept,
+        /// a run that ends early puts it back before it returns.
         /// </summary>
         public BackupRestoreErrorType BackupWhatsApp(string backupFolder)
         {
             m_stopped = false;
             m_backupPassword = null;
+            string deviceFolder = Path.Combine(backupFolder, m_device.Serial);
             CLIOperatorType[] stages =
             {
                 CLIOperatorType.CheckCurrentApkOperatorType,
@@ -42,26 +44,29 @@ namespace NSAndroidWhatsAppBackupAndRestore
                 CLIOperatorType.BackupAppOperatorType,
                 CLIOperatorType.InstallOriginAndroidAppOperatorType
             };
+            bool originKept = false;
             try
             {
-                foreach (var stage in stages)
+                foreach (CLIOperatorType stage in stages)
                 {
+                    if (stage == CLIOperatorType.InstallOriginAndroidAppOperatorType)
+                    {
+                        // From here the last stage itself puts the original back.
+                        originKept = false;
+                    }
                     m_currentStage = stage;
                     raise_OperationAdvanceEvent(this, stage);
-                    BackupRestoreErrorType error;
-                    while (!m_stopped && (error = RunStage(stage, Path.Combine(backupFolder, m_device.Serial))) != BackupRestoreErrorType.ERROR_NO)
+                    if (!RunStageUntilDone(stage, deviceFolder))
                     {
-                        bool retry = error == BackupRestoreErrorType.ERROR_ADB_DEVICE_NOT_FOUND
-                            ? Ask(CLISetType.SetDeviceConnect, () => raise_RequestDeviceRebootCompleteEvent(this, SetDeviceReconnected))
-                            : Ask(CLISetType.SetOperatorAfterFail, () => raise_OperationFailedEvent(this, stage, error)) && m_afterFail == CLIOperatorTypeAfterFail.RetryOperator;
-                        if (!retry)
+                        if (originKept)
                         {
-                            return BackupRestoreErrorType.ERROR_STOP_OPERATOR;
+                            PutOriginBack(deviceFolder);
                         }
-                    }
-                    if (m_stopped)
-                    {
                         return BackupRestoreErrorType.ERROR_STOP_OPERATOR;
+                    }
+                    if (stage == CLIOperatorType.BackupCurrentApkOperatorType)
+                    {
+                        originKept = true;
                     }
                 }
                 return BackupRestoreErrorType.ERROR_BACKUP_COMPLETE;
@@ -72,22 +77,88 @@ namespace NSAndroidWhatsAppBackupAndRestore
             }
         }
 
+        /// <summary>
+        /// Runs a stage until it succeeds: a lost phone is waited for, any other failure is
+        /// reported and retried when the answer says so. False when the run was stopped or the
+        /// failure was not retried.
+        /// </summary>
+        private bool RunStageUntilDone(CLIOperatorType stage, string deviceFolder)
+        {
+            while (!m_stopped)
+            {
+                BackupRestoreErrorType error = RunStage(stage, deviceFolder);
+                if (m_stopped)
+                {
+                    return false;
+                }
+                if (error == BackupRestoreErrorType.ERROR_NO)
+                {
+                    return true;
+                }
+                bool retry;
+                if (error == BackupRestoreErrorType.ERROR_ADB_DEVICE_NOT_FOUND)
+                {
+                    // The phone may still be coming back; a moment's pause keeps the run from
+                    // asking for it over and over.
+                    Pause(1000);
+                    retry = Ask(CLISetType.SetDeviceConnect, delegate { raise_RequestDeviceRebootCompleteEvent(this, SetDeviceReconnected); });
+                }
+                else
+                {
+                    retry = Ask(CLISetType.SetOperatorAfterFail, delegate { raise_OperationFailedEvent(this, stage, error); });
+                    if (m_afterFail != CLIOperatorTypeAfterFail.RetryOperator)
+                    {
+                        retry = false;
+                    }
+                }
+                if (!retry)
+                {
+                    return false;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Installs the kept original app once; a failure is reported as the last stage's, with
+        /// no retry.
+        /// </summary>
+        private void PutOriginBack(string deviceFolder)
+        {
+            BackupRestoreErrorType error = RunStage(CLIOperatorType.InstallOriginAndroidAppOperatorType, deviceFolder);
+            if (error != BackupRestoreErrorType.ERROR_NO)
+            {
+                raise_OperationFailedEvent(this, CLIOperatorType.InstallOriginAndroidAppOperatorType, error);
+            }
+        }
+
         private BackupRestoreErrorType RunStage(CLIOperatorType stage, string deviceFolder)
         {
-            var adb = new AdbService(m_device);
+            AdbService adb = new AdbService(m_device);
             string originApk = Path.Combine(deviceFolder, WhatsAppPackage + ".apk");
+            AdbSdkError result;
             switch (stage)
             {
                 case CLIOperatorType.CheckCurrentApkOperatorType:
                     bool exists = false;
-                    var checkResult = adb.AdbCheckPackageApkExist(WhatsAppPackage, ref exists);
-                    return checkResult != AdbSdkError.AdbSdkSucceed ? ToError(checkResult, BackupRestoreErrorType.ERROR_PACKAGE_NOT_EXIST)
-                        : exists ? BackupRestoreErrorType.ERROR_NO : BackupRestoreErrorType.ERROR_PACKAGE_NOT_EXIST;
+                    result = adb.AdbCheckPackageApkExist(WhatsAppPackage, ref exists);
+                    if (result != AdbSdkError.AdbSdkSucceed)
+                    {
+                        return ToError(result, BackupRestoreErrorType.ERROR_PACKAGE_NOT_EXIST);
+                    }
+                    if (!exists)
+                    {
+                        return BackupRestoreErrorType.ERROR_PACKAGE_NOT_EXIST;
+                    }
+                    return BackupRestoreErrorType.ERROR_NO;
                 case CLIOperatorType.BackupCurrentApkOperatorType:
                     Directory.CreateDirectory(deviceFolder);
-                    var pullResult = adb.AdbPullApk(WhatsAppPackage, originApk);
-                    return pullResult != AdbSdkError.AdbSdkSucceed ? ToError(pullResult, BackupRestoreErrorType.ERROR_ORIGIAL_APK_NOT_EXIST)
-                        : ToError(adb.AdbUninstallApk(WhatsAppPackage, true), BackupRestoreErrorType.ERROR_APK_UNINSTALL);
+                    result = adb.AdbPullApk(WhatsAppPackage, originApk);
+                    if (result != AdbSdkError.AdbSdkSucceed)
+                    {
+                        return ToError(result, BackupRestoreErrorType.ERROR_ORIGIAL_APK_NOT_EXIST);
+                    }
+                    return ToError(adb.AdbUninstallApk(WhatsAppPackage, true), BackupRestoreErrorType.ERROR_APK_UNINSTALL);
                 case CLIOperatorType.InstallLowApkOperatorType:
                     return ToError(adb.AdbInstallApk(LowApkPath, WhatsAppPackage), BackupRestoreErrorType.ERROR_APK_FILE_CANNOT_FOUND);
                 case CLIOperatorType.BackupAppOperatorType:
@@ -106,14 +177,16 @@ namespace NSAndroidWhatsAppBackupAndRestore
         {
             raise_OperationEvent(this, CLIOperatorNotificationType.BackupConfirm);
             AdbSdkError result;
-            while ((result = adb.AdbBackupApp(WhatsAppPackage, m_backupPassword, deviceFolder)) == AdbSdkError.AdbSdkBackupPasswordError)
+            result = adb.AdbBackupApp(WhatsAppPackage, m_backupPassword, deviceFolder);
+            while (result == AdbSdkError.AdbSdkBackupPasswordError)
             {
                 bool isErrorRetry = m_backupPassword != null;
-                if (!Ask(CLISetType.SetBackupPassword, () => raise_RequestBackupPasswordEvent(this, isErrorRetry, SetPassword)))
+                if (!Ask(CLISetType.SetBackupPassword, delegate { raise_RequestBackupPasswordEvent(this, isErrorRetry, SetPassword); }))
                 {
                     return BackupRestoreErrorType.ERROR_STOP_OPERATOR;
                 }
                 m_backupPassword = m_answerValue;
+                result = adb.AdbBackupApp(WhatsAppPackage, m_backupPassword, deviceFolder);
             }
             raise_OperationEvent(this, CLIOperatorNotificationType.BackupEnd);
             if (result == AdbSdkError.AdbSdkSucceed && !File.Exists(Path.Combine(deviceFolder, "apps", WhatsAppPackage, "db", "msgstore.db")))
@@ -133,6 +206,18 @@ namespace NSAndroidWhatsAppBackupAndRestore
                 case AdbSdkError.AdbSdkInstallUserRestricted: return BackupRestoreErrorType.ERROR_ADB_INSTALL_FAILED_USER_RESTRICTED;
                 case AdbSdkError.AdbSdkTimeout: return BackupRestoreErrorType.ERROR_BACKUPRESTORE_TIMEOUT;
                 default: return BackupRestoreErrorType.ERROR_ADB_UNKNOWN_ERROR;
+            }
+        }
+
+        /// <summary>Waits the given time, or less when the run is stopped meanwhile.</summary>
+        private void Pause(int milliseconds)
+        {
+            lock (m_answerLock)
+            {
+                if (!m_stopped)
+                {
+                    Monitor.Wait(m_answerLock, milliseconds);
+                }
             }
         }
 
@@ -199,12 +284,20 @@ namespace NSAndroidWhatsAppBackupAndRestore
     {
         public static void Stop()
         {
-            AndroidWhatsAppBackupAndRestore.g_instance?.StopRun();
+            AndroidWhatsAppBackupAndRestore instance = AndroidWhatsAppBackupAndRestore.g_instance;
+            if (instance != null)
+            {
+                instance.StopRun();
+            }
         }
 
         public static void RedisplayBackupRestore()
         {
-            AndroidWhatsAppBackupAndRestore.g_instance?.RedisplayBackupPrompt();
+            AndroidWhatsAppBackupAndRestore instance = AndroidWhatsAppBackupAndRestore.g_instance;
+            if (instance != null)
+            {
+                instance.RedisplayBackupPrompt();
+            }
         }
     }
 }

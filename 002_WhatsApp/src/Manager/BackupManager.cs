@@ -20,9 +20,11 @@ namespace WhatsApp.Manager
         /// <summary>Set once a backup has completed.</summary>
         public static bool CompleteEveryDayDbFlag { get; set; }
 
+        /// <summary>True when the phone's backup database was made today.</summary>
         public static bool IsHaveValidDbFiles(string folder, string serial)
         {
-            return File.Exists(Path.Combine(folder, serial, "apps", "com.whatsapp", "db", "msgstore.db"));
+            string database = Path.Combine(folder, serial, "apps", "com.whatsapp", "db", "msgstore.db");
+            return File.Exists(database) && File.GetLastWriteTime(database).Date == DateTime.Today;
         }
     }
 }

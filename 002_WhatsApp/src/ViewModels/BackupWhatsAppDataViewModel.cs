@@ -23,15 +23,27 @@ namespace WhatsApp.ViewModels
     /// </summary>
     public class BackupWhatsAppDataViewModel : BaseViewModel
     {
+        /// <summary>
+        /// A dialog the page opens. It is made, shown and closed on the UI thread, so a close asked
+        /// for after the show reaches the dialog whichever of the two runs first.
+        /// </summary>
+        private class PageDialog
+        {
+            public BaseDialogEx Dialog;
+            public bool Closed;
+        }
+
         private ModernFrame _Frame;
         private DeviceBaseInfo _deviceBaseInfo;
         private AndroidWhatsAppBackupAndRestore _backupInstance;
         private readonly Dictionary<BackupingStages, BackupingStageStatus> _stageStatus = new Dictionary<BackupingStages, BackupingStageStatus>();
-        private BaseDialogEx _backupConfirmDlg;
-        private BaseDialogEx _installApkDlg;
-        private BaseDialogEx _passwordDlg;
-        private BaseDialogEx _deviceStateDlg;
+        private readonly object _deviceLock = new object();
+        private PageDialog _backupConfirmDlg;
+        private PageDialog _installApkDlg;
+        private PageDialog _passwordDlg;
+        private PageDialog _deviceStateDlg;
         private Func<DeviceBaseInfo, int> _deviceReconnect;
+        private bool _backupDone;
         private bool _reinstallFailed;
         private bool _stoppedByUser;
 
@@ -52,20 +64,22 @@ namespace WhatsApp.ViewModels
         public override void OnActive()
         {
             this.CanNavigate = false;
-            foreach (BackupingStages stage in new[] { BackupingStages.BackupAndUninstallApp, BackupingStages.RestallApp, BackupingStages.BackupAppData, BackupingStages.ReInstallOriginalApp, BackupingStages.Decoding })
-            {
-                _stageStatus[stage] = BackupingStageStatus.Waitting;
-            }
-            _deviceBaseInfo = ConnectManager.GetInstance().GetCurrentInfo();
-            _backupInstance = new AndroidWhatsAppBackupAndRestore(_deviceBaseInfo);
-            _backupInstance.OperationAdvanceEvent += BackupInstance_OperationAdvanceEvent;
-            _backupInstance.OperationEvent += BackupInstance_OperationEvent;
-            _backupInstance.OperationFailedEvent += BackupInstance_OperationFailedEvent;
-            _backupInstance.RequestBackupPasswordEvent += BackupInstance_RequestBackupPasswordEvent;
-            _backupInstance.RequestDeviceRebootCompleteEvent += BackupInstance_RequestDeviceRebootCompleteEvent;
-            ConnectManager.GetInstance().DeviceConnectedEvent += DeviceManager_DeviceStateEvent;
-            ConnectManager.GetInstance().DeviceStateChangeEvent += DeviceManager_DeviceStateEvent;
-            ConnectManager.GetInstance().DeviceDisconnectEvent += DeviceManager_DeviceStateEvent;
+            this._stageStatus[BackupingStages.BackupAndUninstallApp] = BackupingStageStatus.Waitting;
+            this._stageStatus[BackupingStages.RestallApp] = BackupingStageStatus.Waitting;
+            this._stageStatus[BackupingStages.BackupAppData] = BackupingStageStatus.Waitting;
+            this._stageStatus[BackupingStages.ReInstallOriginalApp] = BackupingStageStatus.Waitting;
+            this._stageStatus[BackupingStages.Decoding] = BackupingStageStatus.Waitting;
+            this._deviceBaseInfo = ConnectManager.GetInstance().GetCurrentInfo();
+            LogHelper.WriteLog("BackupWhatsAppDataViewModel.OnActive", "Back up " + this._deviceBaseInfo);
+            this._backupInstance = new AndroidWhatsAppBackupAndRestore(this._deviceBaseInfo);
+            this._backupInstance.OperationAdvanceEvent += new OperationAdvanceEventHandler(BackupInstance_OperationAdvanceEvent);
+            this._backupInstance.OperationEvent += new OperationEventHandler(BackupInstance_OperationEvent);
+            this._backupInstance.OperationFailedEvent += new OperationFailedEventHandler(BackupInstance_OperationFailedEvent);
+            this._backupInstance.RequestBackupPasswordEvent += new RequestBackupPasswordEventHandler(BackupInstance_RequestBackupPasswordEvent);
+            this._backupInstance.RequestDeviceRebootCompleteEvent += new RequestDeviceRebootCompleteEventHandler(BackupInstance_RequestDeviceRebootCompleteEvent);
+            ConnectManager.GetInstance().DeviceConnectedEvent += new DeviceConnectedEventHandler(DeviceManager_DeviceStateEvent);
+            ConnectManager.GetInstance().DeviceStateChangeEvent += new DeviceStatusChangedEventHandler(DeviceManager_DeviceStateEvent);
+            ConnectManager.GetInstance().DeviceDisconnectEvent += new DeviceDisconnectedEventHandler(DeviceManager_DeviceDisconnectEvent);
             base.OnActive();
         }
 
@@ -74,48 +88,93 @@ namespace WhatsApp.ViewModels
         /// </summary>
         public override void OnViewLoad(object view)
         {
-            _Frame = view as ModernFrame;
+            this._Frame = view as ModernFrame;
             base.OnViewLoad(view);
+            LogHelper.WriteLog("BackupWhatsAppDataViewModel.OnViewLoad", "Start the backup task.");
             Task.Factory.StartNew(RunBackup, TaskCreationOptions.LongRunning);
         }
 
+        /// <summary>
+        /// Closing the window stops the backup as the user's stop.
+        /// </summary>
         public override bool OnClosing()
         {
-            _backupInstance?.StopBackupWhatsApp();
+            LogHelper.WriteLog("BackupWhatsAppDataViewModel.OnClosing", "Stop the backup.");
+            if (this._backupInstance != null)
+            {
+                this._stoppedByUser = true;
+                this._backupInstance.StopBackupWhatsApp();
+            }
             return base.OnClosing();
         }
 
+        /// <summary>
+        /// The frame is dropped, so a run that ends after the page was left navigates nothing.
+        /// </summary>
         public override void OnDeactive()
         {
-            ConnectManager.GetInstance().DeviceConnectedEvent -= DeviceManager_DeviceStateEvent;
-            ConnectManager.GetInstance().DeviceStateChangeEvent -= DeviceManager_DeviceStateEvent;
-            ConnectManager.GetInstance().DeviceDisconnectEvent -= DeviceManager_DeviceStateEvent;
+            ConnectManager.GetInstance().DeviceConnectedEvent -= new DeviceConnectedEventHandler(DeviceManager_DeviceStateEvent);
+            ConnectManager.GetInstance().DeviceStateChangeEvent -= new DeviceStatusChangedEventHandler(DeviceManager_DeviceStateEvent);
+            ConnectManager.GetInstance().DeviceDisconnectEvent -= new DeviceDisconnectedEventHandler(DeviceManager_DeviceDisconnectEvent);
+            this._Frame = null;
             base.OnDeactive();
         }
 
+        /// <summary>
+        /// Runs the engine, closes every dialog it left open, then decrypts the backup and goes on
+        /// to the scan; a run that ended early goes back to ConnectedView.
+        /// </summary>
         private void RunBackup()
         {
-            BackupRestoreErrorType result = _backupInstance.BackupWhatsApp(BackupManager.BackupDbFolder);
+            BackupRestoreErrorType result = this._backupInstance.BackupWhatsApp(BackupManager.BackupDbFolder);
             LogHelper.WriteLog("BackupWhatsAppDataViewModel.RunBackup", "Backup ended with " + result);
-            // The engine no longer waits for the phone.
-            _deviceReconnect = null;
-            CloseDialog(_deviceStateDlg);
-            string deviceBackupPath = Path.Combine(BackupManager.BackupDbFolder, _deviceBaseInfo.Serial);
-            // A backup whose original app could not be put back still holds the data.
-            if (result != BackupRestoreErrorType.ERROR_BACKUP_COMPLETE && !_reinstallFailed)
+            lock (this._deviceLock)
             {
+                // The engine no longer waits for the phone.
+                this._deviceReconnect = null;
+                CloseDialog(this._deviceStateDlg);
+                this._deviceStateDlg = null;
+            }
+            CloseDialog(this._backupConfirmDlg);
+            CloseDialog(this._passwordDlg);
+            CloseDialog(this._installApkDlg);
+            this._backupConfirmDlg = null;
+            this._passwordDlg = null;
+            this._installApkDlg = null;
+
+            // A backup whose original app could not be put back still holds the data.
+            if (result != BackupRestoreErrorType.ERROR_BACKUP_COMPLETE && (!this._backupDone || this._stoppedByUser))
+            {
+                LogHelper.WriteLog("BackupWhatsAppDataViewModel.RunBackup", string.Format("Ended early: stopped by user = {0}, reinstall failed = {1}", this._stoppedByUser, this._reinstallFailed));
                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                 {
-                    if (!_stoppedByUser)
+                    if (this._Frame == null)
                     {
-                        new ManualBackupGuideDialog { Owner = Application.Current.MainWindow }.ShowDialog();
+                        LogHelper.WriteLog("BackupWhatsAppDataViewModel.RunBackup", "The page was left.");
+                        return;
+                    }
+                    if (this._reinstallFailed || this._backupDone)
+                    {
+                        ReInstallOriginalWhatsAppDialog reinstallDialog = new ReInstallOriginalWhatsAppDialog();
+                        reinstallDialog.Owner = Application.Current.MainWindow;
+                        reinstallDialog.ShowDialog();
+                    }
+                    if (!this._stoppedByUser)
+                    {
+                        ManualBackupGuideDialog guideDialog = new ManualBackupGuideDialog();
+                        guideDialog.Owner = Application.Current.MainWindow;
+                        guideDialog.ShowDialog();
                     }
                     GoToPage("/WhatsApp;component/Views/ConnectedView.xaml");
                 });
                 return;
             }
-            SetStage(BackupingStages.ReInstallOriginalApp, BackupingStageStatus.Successed);
+            if (result == BackupRestoreErrorType.ERROR_BACKUP_COMPLETE)
+            {
+                SetStage(BackupingStages.ReInstallOriginalApp, BackupingStageStatus.Successed);
+            }
             SetStage(BackupingStages.Decoding, BackupingStageStatus.Execute);
+            string deviceBackupPath = Path.Combine(BackupManager.BackupDbFolder, this._deviceBaseInfo.Serial);
             AndroidWhatsAppDecrypt decrypt = new AndroidWhatsAppDecrypt();
             decrypt.CLIInitAndroidPackageData(AppDomain.CurrentDomain.BaseDirectory + @"Logs", AppDomain.CurrentDomain.BaseDirectory + @"config");
             LogHelper.WriteLog("BackupWhatsAppDataViewModel.RunBackup", "Decoding ended with " + decrypt.GetAndroidWhatsAppInfo(deviceBackupPath));
@@ -123,63 +182,88 @@ namespace WhatsApp.ViewModels
 
             BackupManager.BackupMediaPath = Path.Combine(deviceBackupPath, "Media");
             BackupManager.CompleteEveryDayDbFlag = true;
-            BackupManager.RestallWhatsAppSucceed = !_reinstallFailed;
-            BackupFileInfoSerializer.BackupFileInfoSerializerServer.GetWhatsAppSerializerToJsonInstance().WriteBackupFileInfo(new BackupFileInfo { Path = BackupManager.BackupDbFolder });
-            GoToPage("/WhatsApp;component/Views/WhatsAppDataView.xaml");
-        }
-
-        private void GoToPage(string page)
-        {
+            BackupManager.RestallWhatsAppSucceed = (result == BackupRestoreErrorType.ERROR_BACKUP_COMPLETE);
+            BackupFileInfo backupFileInfo = new BackupFileInfo();
+            backupFileInfo.Path = BackupManager.BackupDbFolder;
+            BackupFileInfoSerializer.BackupFileInfoSerializerServer.GetWhatsAppSerializerToJsonInstance().WriteBackupFileInfo(backupFileInfo);
             DispatcherHelper.CheckBeginInvokeOnUI(() =>
             {
-                this.CanNavigate = true;
-                NavigationCommands.GoToPage.Execute(page, this._Frame);
+                GoToPage("/WhatsApp;component/Views/WhatsAppDataView.xaml");
             });
+        }
+
+        /// <summary>
+        /// Runs on the UI thread; nothing is navigated once the page was left.
+        /// </summary>
+        private void GoToPage(string page)
+        {
+            if (this._Frame == null)
+            {
+                LogHelper.WriteLog("BackupWhatsAppDataViewModel.GoToPage", "The page was left: " + page);
+                return;
+            }
+            LogHelper.WriteLog("BackupWhatsAppDataViewModel.GoToPage", page);
+            this.CanNavigate = true;
+            NavigationCommands.GoToPage.Execute(page, this._Frame);
         }
 
         private void SetStage(BackupingStages stage, BackupingStageStatus status)
         {
-            _stageStatus[stage] = status;
+            this._stageStatus[stage] = status;
             OnPropertyChanged(stage + "Status");
         }
 
         /// <summary>
-        /// Opens a dialog, made on the UI thread, for the running backup; a stop its user confirms
-        /// ends the backup.
+        /// Opens a dialog for the running backup; a stop its user confirms ends the backup.
         /// </summary>
-        private void ShowDialog(Func<BaseDialogEx> create, Action<BaseDialogEx> keep)
+        private PageDialog ShowDialog(Func<BaseDialogEx> create)
         {
+            PageDialog pageDialog = new PageDialog();
             DispatcherHelper.CheckBeginInvokeOnUI(() =>
             {
-                BaseDialogEx dialog = create();
-                keep(dialog);
-                dialog.Owner = Application.Current.MainWindow;
-                if (dialog.ShowDialog() == true)
+                if (pageDialog.Closed)
                 {
-                    _stoppedByUser = true;
-                    _backupInstance.StopBackupWhatsApp();
+                    return;
+                }
+                pageDialog.Dialog = create();
+                pageDialog.Dialog.Owner = Application.Current.MainWindow;
+                LogHelper.WriteLog("BackupWhatsAppDataViewModel.ShowDialog", pageDialog.Dialog.GetType().Name);
+                bool? dialogResult = pageDialog.Dialog.ShowDialog();
+                pageDialog.Dialog = null;
+                if (dialogResult == true)
+                {
+                    LogHelper.WriteLog("BackupWhatsAppDataViewModel.ShowDialog", "The user stops the backup.");
+                    this._stoppedByUser = true;
+                    this._backupInstance.StopBackupWhatsApp();
                 }
             });
+            return pageDialog;
         }
 
-        private static void CloseDialog(BaseDialogEx dialog)
+        private static void CloseDialog(PageDialog pageDialog)
         {
-            if (dialog != null)
+            if (pageDialog == null)
             {
-                DispatcherHelper.CheckBeginInvokeOnUI(() =>
-                {
-                    dialog.SetCanClose();
-                    dialog.Close();
-                });
+                return;
             }
+            DispatcherHelper.CheckBeginInvokeOnUI(() =>
+            {
+                pageDialog.Closed = true;
+                if (pageDialog.Dialog != null)
+                {
+                    pageDialog.Dialog.SetCanClose();
+                    pageDialog.Dialog.Close();
+                }
+            });
         }
 
         #region Engine events
 
         private void BackupInstance_OperationAdvanceEvent(object sender, CLIOperatorType subMessage)
         {
-            CloseDialog(_installApkDlg);
-            _installApkDlg = null;
+            LogHelper.WriteLog("BackupWhatsAppDataViewModel.OperationAdvance", subMessage.ToString());
+            CloseDialog(this._installApkDlg);
+            this._installApkDlg = null;
             BackupingStages stage = BackupingStages.Unknown;
             switch (subMessage)
             {
@@ -194,6 +278,8 @@ namespace WhatsApp.ViewModels
                     stage = BackupingStages.BackupAppData;
                     break;
                 case CLIOperatorType.InstallOriginAndroidAppOperatorType:
+                    // The data is backed up once the last stage starts.
+                    this._backupDone = true;
                     stage = BackupingStages.ReInstallOriginalApp;
                     break;
             }
@@ -211,25 +297,31 @@ namespace WhatsApp.ViewModels
 
         private void BackupInstance_OperationEvent(object sender, CLIOperatorNotificationType subMessage)
         {
-            if (subMessage == CLIOperatorNotificationType.BackupConfirm && _backupConfirmDlg == null)
+            LogHelper.WriteLog("BackupWhatsAppDataViewModel.OperationEvent", subMessage.ToString());
+            switch (subMessage)
             {
-                ShowDialog(() => new AuthorizeAndroidDeviceBackupDialog(_backupInstance), d => _backupConfirmDlg = d);
-            }
-            else if (subMessage == CLIOperatorNotificationType.BackupEnd)
-            {
-                CloseDialog(_backupConfirmDlg);
-                CloseDialog(_passwordDlg);
-                _backupConfirmDlg = null;
-                _passwordDlg = null;
+                case CLIOperatorNotificationType.BackupConfirm:
+                    if (this._backupConfirmDlg == null)
+                    {
+                        this._backupConfirmDlg = ShowDialog(() => new AuthorizeAndroidDeviceBackupDialog(this._backupInstance));
+                    }
+                    break;
+                case CLIOperatorNotificationType.BackupEnd:
+                    CloseDialog(this._backupConfirmDlg);
+                    CloseDialog(this._passwordDlg);
+                    this._backupConfirmDlg = null;
+                    this._passwordDlg = null;
+                    break;
             }
         }
 
         private void BackupInstance_RequestBackupPasswordEvent(object sender, bool isErrorRetry, Func<string, int> SetPassword)
         {
+            LogHelper.WriteLog("BackupWhatsAppDataViewModel.RequestBackupPassword", "isErrorRetry = " + isErrorRetry);
             // A wrong password is shown by the open dialog itself.
-            if (!isErrorRetry && _passwordDlg == null)
+            if (!isErrorRetry && this._passwordDlg == null)
             {
-                ShowDialog(() => new PasswordAuthentificationDialog(_backupInstance, SetPassword), d => _passwordDlg = d);
+                this._passwordDlg = ShowDialog(() => new PasswordAuthentificationDialog(this._backupInstance, SetPassword));
             }
         }
 
@@ -239,51 +331,80 @@ namespace WhatsApp.ViewModels
             if (errorType == BackupRestoreErrorType.ERROR_ADB_INSTALL_FAILED_USER_RESTRICTED || errorType == BackupRestoreErrorType.ERROR_OPPO_INSTALL_APK_FAILED)
             {
                 // The dialog's button retries the install once the phone allows it.
-                if (_installApkDlg == null)
+                if (this._installApkDlg == null)
                 {
-                    ShowDialog(() => new AuthorizeAndroidDeviceInstallApkDlg(_deviceBaseInfo, _backupInstance), d => _installApkDlg = d);
+                    this._installApkDlg = ShowDialog(() => new AuthorizeAndroidDeviceInstallApkDlg(this._deviceBaseInfo, this._backupInstance));
                 }
                 return;
             }
             if (operatorType == CLIOperatorType.InstallOriginAndroidAppOperatorType)
             {
-                _reinstallFailed = true;
+                this._reinstallFailed = true;
             }
-            _backupInstance.Stop();
+            this._backupInstance.Stop();
         }
 
+        /// <summary>
+        /// The phone is handed back only when a device event shows it authorized again; until
+        /// then its state's dialog is shown.
+        /// </summary>
         private void BackupInstance_RequestDeviceRebootCompleteEvent(object sender, Func<DeviceBaseInfo, int> deviceReconnectAction)
         {
-            _deviceReconnect = deviceReconnectAction;
-            ShowDeviceState(ConnectManager.GetInstance().GetCurrentInfo(), ConnectManager.GetInstance().GetCurrentState());
+            LogHelper.WriteLog("BackupWhatsAppDataViewModel.RequestDeviceRebootComplete", "The engine waits for the phone.");
+            lock (this._deviceLock)
+            {
+                this._deviceReconnect = deviceReconnectAction;
+                DeviceStatus status = ConnectManager.GetInstance().GetCurrentState();
+                if (status == DeviceStatus.Authorized_Connect)
+                {
+                    // ADB did not find the phone that was last seen authorized.
+                    status = DeviceStatus.Unknown_Connect;
+                }
+                ShowDeviceState(ConnectManager.GetInstance().GetCurrentInfo(), status);
+            }
         }
 
         #endregion
 
         private void DeviceManager_DeviceStateEvent(object sender, DeviceBaseInfoEventArgs args)
         {
-            if (_deviceReconnect != null)
+            lock (this._deviceLock)
             {
-                ShowDeviceState(args.Info, args.Info.Status);
+                if (this._deviceReconnect != null)
+                {
+                    ShowDeviceState(args.Info, args.Info.Status);
+                }
+            }
+        }
+
+        private void DeviceManager_DeviceDisconnectEvent(object sender, DeviceBaseInfoEventArgs args)
+        {
+            lock (this._deviceLock)
+            {
+                if (this._deviceReconnect != null)
+                {
+                    ShowDeviceState(args.Info, DeviceStatus.Unknown_Connect);
+                }
             }
         }
 
         /// <summary>
         /// While the engine waits for the phone, shows what the phone's state asks of the user,
-        /// and hands the phone back once it is usable again.
+        /// and hands the phone back once it is authorized. Called under _deviceLock.
         /// </summary>
         private void ShowDeviceState(DeviceBaseInfo info, DeviceStatus status)
         {
-            CloseDialog(_deviceStateDlg);
-            _deviceStateDlg = null;
+            LogHelper.WriteLog("BackupWhatsAppDataViewModel.ShowDeviceState", status.ToString());
+            CloseDialog(this._deviceStateDlg);
+            this._deviceStateDlg = null;
             if (status == DeviceStatus.Authorized_Connect)
             {
-                var reconnect = _deviceReconnect;
-                _deviceReconnect = null;
-                reconnect?.Invoke(info);
+                Func<DeviceBaseInfo, int> reconnect = this._deviceReconnect;
+                this._deviceReconnect = null;
+                reconnect(info);
                 return;
             }
-            ShowDialog(() =>
+            this._deviceStateDlg = ShowDialog(() =>
             {
                 switch (status)
                 {
@@ -298,7 +419,7 @@ namespace WhatsApp.ViewModels
                     default:
                         return new ConnectUnRecognized();
                 }
-            }, d => _deviceStateDlg = d);
+            });
         }
     }
 }
