@@ -176,8 +176,7 @@ namespace NSAndroidWhatsAppBackupAndRestore
         private BackupRestoreErrorType BackupApp(AdbService adb, string deviceFolder)
         {
             raise_OperationEvent(this, CLIOperatorNotificationType.BackupConfirm);
-            AdbSdkError result;
-            result = adb.AdbBackupApp(WhatsAppPackage, m_backupPassword, deviceFolder);
+            AdbSdkError result = adb.AdbBackupApp(WhatsAppPackage, m_backupPassword, deviceFolder);
             while (result == AdbSdkError.AdbSdkBackupPasswordError)
             {
                 bool isErrorRetry = m_backupPassword != null;
