@@ -63,6 +63,9 @@ namespace WhatsApp.Tests
         [Fact]
         public void TwoChatsExportToOnePageWithEachHeaderAndTheMessagesInTimeOrder()
         {
+            string folder = Phone.NewConfigFolder();
+            string thumb = Path.Combine(folder, "thumb.jpg");
+            File.WriteAllText(thumb, "jpeg");
             var sessions = new List<Chatsession>
             {
                 new Chatsession
@@ -74,6 +77,9 @@ namespace WhatsApp.Tests
                         new ChatMessage { Send_date = "2024-01-01 10:00:00", Type = ChatMsgType.ANDROID_MSG_CONTENT_TEXT, Content = "first", Is_from_me = true },
                         new ChatMessage { Send_date = "2024-01-01 11:00:00", Type = ChatMsgType.ANDROID_MSG_CONTENT_NONE },
                         new ChatMessage { Send_date = "2024-01-02 11:00:00", Type = ChatMsgType.ANDROID_MSG_CONTENT_CONTACT_CARD, Content = ChatDb.Card },
+                        new ChatMessage { Send_date = "2024-01-02 12:00:00", Type = ChatMsgType.ANDROID_MSG_CONTENT_PIC, Thumb_path = thumb },
+                        // The chat view gives a location without a thumbnail the app's own pin icon.
+                        new ChatMessage { Send_date = "2024-01-02 13:00:00", Type = ChatMsgType.ANDROID_MSG_CONTENT_LOCATION, Content = "52.5,13.4", Thumb_path = "/WhatsApp;component/Themes/Icons/position@2x.png" },
                     }
                 },
                 new Chatsession
@@ -86,7 +92,7 @@ namespace WhatsApp.Tests
                     }
                 }
             };
-            string page = Path.Combine(Phone.NewConfigFolder(), "WhatsApp.html");
+            string page = Path.Combine(folder, "WhatsApp.html");
             bool stop = false;
 
             WhatsApp.Helper.ChatSessionSerializer.ChatSessionToHtml(page, sessions, "X1", ref stop);
@@ -102,6 +108,9 @@ namespace WhatsApp.Tests
             Assert.Contains("margin: 10px 0; text-align: center;", html);
             Assert.Contains(">333 left</div>", html);
             Assert.Contains("+49 15 11", html);
+            Assert.Contains("src=\"" + new Uri(thumb).AbsoluteUri + "\"", html);
+            Assert.Contains("[Location] 52.5,13.4", html);
+            Assert.DoesNotContain("component/Themes", html);
             Assert.DoesNotContain("2024-01-01 11:00:00", html);
         }
     }

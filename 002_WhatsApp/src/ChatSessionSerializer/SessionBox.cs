@@ -162,10 +162,14 @@ namespace ChatSessionSerializer
 
     internal static class HtmlPath
     {
-        /// <summary>A local file as a link a browser opens.</summary>
+        /// <summary>A local file as a link a browser opens; anything that is not a local file gives no link.</summary>
         public static string From(string path)
         {
-            return string.IsNullOrEmpty(path) ? "" : System.IO.Path.IsPathRooted(path) ? new Uri(path).AbsoluteUri : path;
+            if (string.IsNullOrEmpty(path) || !System.IO.File.Exists(path))
+            {
+                return "";
+            }
+            return new Uri(System.IO.Path.GetFullPath(path)).AbsoluteUri;
         }
 
         public static Element Block(string text, string direction)

@@ -36,7 +36,7 @@ namespace WhatsApp.Models
     /// </summary>
     public class AttachmentInfo : INotifyPropertyChanged
     {
-        private bool? _isChecked;
+        private bool? _isChecked = false;
 
         public event PropertyChangedEventHandler PropertyChanged;
 

@@ -1778,7 +1778,10 @@ namespace WhatsApp.ViewModels
 
                         if ((bool?)p == true)
                         {
-                            _selectedChatsessions.Add(item.Data);
+                            if (!_selectedChatsessions.Contains(item.Data))
+                            {
+                                _selectedChatsessions.Add(item.Data);
+                            }
                         }
                         else
                         {

@@ -126,10 +126,11 @@ namespace WhatsApp.Views.Content
         /// <param name="e"></param>
         private void Btn_stop_Click(object sender, RoutedEventArgs e)
         {
-            // Disabled before the command runs so a second click cannot send it twice. Only the
-            // Stopping callback turning to false enables it again.
+            // Disabled while the command runs so a second click cannot send it twice. Once it has
+            // run, the button is enabled again unless the scan is stopping.
             btn_stop.IsEnabled = false;
             StopCommand?.Execute(this);
+            btn_stop.IsEnabled = !Stopping;
         }
 
         /// <summary>
