@@ -1,6 +1,4 @@
 using System.Windows;
-using TS.UI.Controls;
-using MessageBoxButton = TS.UI.Controls.MessageBoxButton;
 using MessageBoxResult = TS.UI.Controls.MessageBoxResult;
 
 namespace WhatsApp.Controls
@@ -13,22 +11,8 @@ namespace WhatsApp.Controls
     {
         public static MessageBoxResult ShowMessage(string text, string title, string txtButton, MessageBoxImage image, out LoginMessageDialog outDialog, Window owner = null)
         {
-            LoginMessageDialog win = new LoginMessageDialog
-            {
-                Title = title,
-                Content = new BBCodeBlock { BBCode = text, TextWrapping = TextWrapping.Wrap }
-            };
-            if (owner != null)
-            {
-                win.Owner = owner;
-            }
-            win.SetIcon(image);
-            win.SetButtonStyle(MessageBoxButton.OK);
-            win.Buttons = GetButtons(win, MessageBoxButton.OK);
-            foreach (var btn in win.Buttons)
-            {
-                btn.Content = txtButton;
-            }
+            LoginMessageDialog win = new LoginMessageDialog();
+            win.Prepare(text, title, txtButton, image, owner);
             outDialog = win;
             win.ShowDialog();
             return win.MessageBoxResult;

@@ -53,53 +53,43 @@ namespace WhatsApp.Controls
         }
 
         /// <summary>
+        /// Sets the text, title, icon and the OK button's caption before the dialog is shown.
+        /// </summary>
+        protected void Prepare(string text, string title, string txtButton, MessageBoxImage image, Window owner)
+        {
+            this.Title = title;
+            this.Content = new BBCodeBlock { BBCode = text, TextWrapping = TextWrapping.Wrap };
+            if (owner != null)
+            {
+                this.Owner = owner;
+            }
+            this.SetIcon(image);
+            this.SetButtonStyle(MessageBoxButton.OK);
+            this.Buttons = GetButtons(this, MessageBoxButton.OK);
+            // Buttons enumerates the cached button, so the caption set here stays on the button
+            // that is shown.
+            foreach (var btn in this.Buttons)
+            {
+                btn.Content = txtButton;
+            }
+        }
+
+        /// <summary>
         /// This overload hands the dialog out through outDialog before ShowDialog blocks, so the
         /// caller holds it while it is still open.
         /// </summary>
         public static MessageBoxResult ShowMessage(string text, string title, string txtButton, MessageBoxImage image, out OkMessageDialogCustom outDialog, Window owner = null)
         {
-            OkMessageDialogCustom dialog = new OkMessageDialogCustom
-            {
-                Title = title,
-                Content = new BBCodeBlock { BBCode = text, TextWrapping = TextWrapping.Wrap }
-            };
-            var win = dialog;
-            if (owner != null)
-            {
-                win.Owner = owner;
-            }
-            win.SetIcon(image);
-            win.SetButtonStyle(MessageBoxButton.OK);
-            win.Buttons = GetButtons(win, MessageBoxButton.OK);
-            // Buttons enumerates the cached button, so the caption set here stays on the button
-            // that is shown.
-            foreach (var btn in win.Buttons)
-            {
-                btn.Content = txtButton;
-            }
+            OkMessageDialogCustom win = new OkMessageDialogCustom();
+            win.Prepare(text, title, txtButton, image, owner);
             outDialog = win;
             win.ShowDialog();
             return win.MessageBoxResult;
         }
         public static MessageBoxResult ShowMessage(string text, string title, string txtButton, MessageBoxImage image, Window owner = null)
         {
-            OkMessageDialogCustom dialog = new OkMessageDialogCustom
-            {
-                Title = title,
-                Content = new BBCodeBlock { BBCode = text, TextWrapping = TextWrapping.Wrap }
-            };
-            var win = dialog;
-            if (owner != null)
-            {
-                win.Owner = owner;
-            }
-            win.SetIcon(image);
-            win.SetButtonStyle(MessageBoxButton.OK);
-            win.Buttons = GetButtons(win, MessageBoxButton.OK);
-            foreach (var btn in win.Buttons)
-            {
-                btn.Content = txtButton;
-            }
+            OkMessageDialogCustom win = new OkMessageDialogCustom();
+            win.Prepare(text, title, txtButton, image, owner);
             win.ShowDialog();
             return win.MessageBoxResult;
         }
