@@ -43,7 +43,6 @@ namespace WhatsApp.ViewModels
         private PageDialog _passwordDlg;
         private PageDialog _deviceStateDlg;
         private Func<DeviceBaseInfo, int> _deviceReconnect;
-        private bool _backupDone;
         private bool _reinstallFailed;
         private bool _stoppedByUser;
 
@@ -142,8 +141,10 @@ namespace WhatsApp.ViewModels
             this._passwordDlg = null;
             this._installApkDlg = null;
 
-            // A backup whose original app could not be put back still holds the data.
-            if (result != BackupRestoreErrorType.ERROR_BACKUP_COMPLETE && (!this._backupDone || this._stoppedByUser))
+            // The data is backed up once the last stage has started; a backup whose original app
+            // could not be put back still holds it.
+            bool backupDone = this.ReInstallOriginalAppStatus != BackupingStageStatus.Waitting;
+            if (result != BackupRestoreErrorType.ERROR_BACKUP_COMPLETE && (!backupDone || this._stoppedByUser))
             {
                 LogHelper.WriteLog("BackupWhatsAppDataViewModel.RunBackup", string.Format("Ended early: stopped by user = {0}, reinstall failed = {1}", this._stoppedByUser, this._reinstallFailed));
                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
@@ -153,7 +154,7 @@ namespace WhatsApp.ViewModels
                         LogHelper.WriteLog("BackupWhatsAppDataViewModel.RunBackup", "The page was left.");
                         return;
                     }
-                    if (this._reinstallFailed || this._backupDone)
+                    if (this._reinstallFailed || backupDone)
                     {
                         ReInstallOriginalWhatsAppDialog reinstallDialog = new ReInstallOriginalWhatsAppDialog();
                         reinstallDialog.Owner = Application.Current.MainWindow;
@@ -278,8 +279,6 @@ namespace WhatsApp.ViewModels
                     stage = BackupingStages.BackupAppData;
                     break;
                 case CLIOperatorType.InstallOriginAndroidAppOperatorType:
-                    // The data is backed up once the last stage starts.
-                    this._backupDone = true;
                     stage = BackupingStages.ReInstallOriginalApp;
                     break;
             }
