@@ -1069,15 +1069,14 @@ namespace WhatsApp.ViewModels
                                             }
                                         case ChatMsgType.ANDROID_MSG_CONTENT_GROUP_JOIN:
                                             {
-                                                // Here the stored ids are joined as they are,
-                                                // without a name lookup. A null System_Info leaves
-                                                // the enum name as the preview.
+                                                // The added members' names are joined with commas.
+                                                // A null System_Info leaves the enum name as the preview.
                                                 if (lastChatMessage.System_Info != null)
                                                 {
                                                     StringBuilder sbAdd = new StringBuilder();
                                                     for (int idx = 0; idx < lastChatMessage.System_Info.Length; idx++)
                                                     {
-                                                        sbAdd.Append(lastChatMessage.System_Info[idx]);
+                                                        sbAdd.Append(ChatUserManager.GetInstance().GetUser(lastChatMessage.System_Info[idx]));
                                                         sbAdd.Append(",");
                                                     }
                                                     sbAdd.Remove(sbAdd.Length - 1, 1);
