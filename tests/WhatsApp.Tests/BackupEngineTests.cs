@@ -84,21 +84,23 @@ namespace WhatsApp.Tests
             Assert.True(File.Exists(Path.Combine(_backupFolder, "SER1", "apps", "com.whatsapp", "db", "msgstore.db")));
         }
 
-        [Fact]
-        public void StopBackupWhatsAppEndsTheRunPuttingTheOriginalAppBackAndAnswersOutsideARequestAreRefused()
+        [Theory]
+        [InlineData(CLIOperatorType.InstallLowApkOperatorType)]
+        [InlineData(CLIOperatorType.InstallOriginAndroidAppOperatorType)]
+        public void StopBackupWhatsAppEndsTheRunPuttingTheOriginalAppBackAndAnswersOutsideARequestAreRefused(CLIOperatorType stopAt)
         {
             var engine = NewEngine();
             Assert.NotEqual(0, engine.RetryAfterFailed());
             engine.OperationAdvanceEvent += (s, stage) =>
             {
-                if (stage == CLIOperatorType.InstallLowApkOperatorType)
+                if (stage == stopAt)
                 {
                     engine.StopBackupWhatsApp();
                 }
             };
 
             Assert.Equal(BackupRestoreErrorType.ERROR_STOP_OPERATOR, engine.BackupWhatsApp(_backupFolder));
-            Assert.False(Directory.Exists(Path.Combine(_backupFolder, "SER1", "apps")));
+            Assert.Equal(stopAt == CLIOperatorType.InstallOriginAndroidAppOperatorType, Directory.Exists(Path.Combine(_backupFolder, "SER1", "apps")));
             Assert.Equal("original app", File.ReadAllText(Path.Combine(_config, "devices", "SER1", "data", "app", "com.whatsapp", "base.apk")));
         }
 

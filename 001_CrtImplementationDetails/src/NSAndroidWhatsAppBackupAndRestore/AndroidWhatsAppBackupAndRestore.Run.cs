@@ -29,7 +29,7 @@ namespace NSAndroidWhatsAppBackupAndRestore
         /// Backs the phone's WhatsApp data up into backupFolder/&lt;serial&gt; on the calling thread:
         /// the installed APK is kept there, the older version goes on, its data is backed up
         /// (apps/com.whatsapp/db) and the original APK goes back on. Once the original was kept,
-        /// a run that ends early puts it back before it returns.
+        /// a run that ends early, in the last stage too, puts it back before it returns.
         /// </summary>
         public BackupRestoreErrorType BackupWhatsApp(string backupFolder)
         {
@@ -49,11 +49,6 @@ namespace NSAndroidWhatsAppBackupAndRestore
             {
                 foreach (CLIOperatorType stage in stages)
                 {
-                    if (stage == CLIOperatorType.InstallOriginAndroidAppOperatorType)
-                    {
-                        // From here the last stage itself puts the original back.
-                        originKept = false;
-                    }
                     m_currentStage = stage;
                     raise_OperationAdvanceEvent(this, stage);
                     if (!RunStageUntilDone(stage, deviceFolder))

@@ -73,8 +73,8 @@ namespace WhatsApp.Controls
         }
 
         /// <summary>
-        /// Unlike the OK dialog, outDialog is assigned only after ShowDialog returns, so the caller
-        /// gets the dialog once it has closed.
+        /// As with the OK dialog, outDialog is assigned before ShowDialog, so the caller can close
+        /// the box while it is open.
         /// </summary>
         public static MessageBoxResult ShowMessage(string text, string title, string txt1Button, string txt2Button, MessageBoxImage image, out YesNoMessageDialogCustom outDialog, Window owner = null)
         {
@@ -104,9 +104,9 @@ namespace WhatsApp.Controls
                     btn.Content = txt2Button;
                 }
             }
+            outDialog = win;
             win.ShowDialog();
 
-            outDialog = win;
             return win.MessageBoxResult;
         }
 

@@ -4,6 +4,7 @@ using NSAndroidWhatsAppBackupAndRestore;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
@@ -125,6 +126,11 @@ namespace WhatsApp.ViewModels
         /// </summary>
         private void RunBackup()
         {
+            // The run has a thread of its own (LongRunning); as a foreground thread it keeps the
+            // process until the put-back that closing the window starts has finished.
+            Thread.CurrentThread.IsBackground = false;
+            // Home would start the module afresh while the engine works on the phone.
+            Protocols.Protocols.SendChangeHomeButtonEnableMessage(false);
             BackupRestoreErrorType result = this._backupInstance.BackupWhatsApp(BackupManager.BackupDbFolder);
             LogHelper.WriteLog("BackupWhatsAppDataViewModel.RunBackup", "Backup ended with " + result);
             lock (this._deviceLock)
@@ -147,6 +153,7 @@ namespace WhatsApp.ViewModels
             if (result != BackupRestoreErrorType.ERROR_BACKUP_COMPLETE && (!backupDone || this._stoppedByUser))
             {
                 LogHelper.WriteLog("BackupWhatsAppDataViewModel.RunBackup", string.Format("Ended early: stopped by user = {0}, reinstall failed = {1}", this._stoppedByUser, this._reinstallFailed));
+                Protocols.Protocols.SendChangeHomeButtonEnableMessage(true);
                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                 {
                     if (this._Frame == null)
@@ -187,6 +194,7 @@ namespace WhatsApp.ViewModels
             BackupFileInfo backupFileInfo = new BackupFileInfo();
             backupFileInfo.Path = BackupManager.BackupDbFolder;
             BackupFileInfoSerializer.BackupFileInfoSerializerServer.GetWhatsAppSerializerToJsonInstance().WriteBackupFileInfo(backupFileInfo);
+            Protocols.Protocols.SendChangeHomeButtonEnableMessage(true);
             DispatcherHelper.CheckBeginInvokeOnUI(() =>
             {
                 GoToPage("/WhatsApp;component/Views/WhatsAppDataView.xaml");
@@ -247,15 +255,30 @@ namespace WhatsApp.ViewModels
             {
                 return;
             }
-            DispatcherHelper.CheckBeginInvokeOnUI(() =>
+            DispatcherHelper.CheckBeginInvokeOnUI(() => CloseDialogOnUI(pageDialog));
+        }
+
+        /// <summary>
+        /// A dialog whose stop question is open is inside its Closing handler and can't be closed
+        /// yet: the question is dismissed (which is no stop), and the close is posted again to run
+        /// once that handler has returned.
+        /// </summary>
+        private static void CloseDialogOnUI(PageDialog pageDialog)
+        {
+            pageDialog.Closed = true;
+            BaseDialogEx dialog = pageDialog.Dialog;
+            if (dialog == null)
             {
-                pageDialog.Closed = true;
-                if (pageDialog.Dialog != null)
-                {
-                    pageDialog.Dialog.SetCanClose();
-                    pageDialog.Dialog.Close();
-                }
-            });
+                return;
+            }
+            bool questionOpen = !dialog.MessageDlgClosed;
+            dialog.SetCanClose();
+            if (questionOpen)
+            {
+                dialog.Dispatcher.BeginInvoke(new Action(() => CloseDialogOnUI(pageDialog)));
+                return;
+            }
+            dialog.Close();
         }
 
         #region Engine events
@@ -317,8 +340,9 @@ namespace WhatsApp.ViewModels
         private void BackupInstance_RequestBackupPasswordEvent(object sender, bool isErrorRetry, Func<string, int> SetPassword)
         {
             LogHelper.WriteLog("BackupWhatsAppDataViewModel.RequestBackupPassword", "isErrorRetry = " + isErrorRetry);
-            // A wrong password is shown by the open dialog itself.
-            if (!isErrorRetry && this._passwordDlg == null)
+            // A wrong password is shown by the open dialog itself; a dialog closed after its OK is
+            // opened again.
+            if (this._passwordDlg == null || this._passwordDlg.Dialog == null)
             {
                 this._passwordDlg = ShowDialog(() => new PasswordAuthentificationDialog(this._backupInstance, SetPassword));
             }
@@ -327,6 +351,10 @@ namespace WhatsApp.ViewModels
         private void BackupInstance_OperationFailedEvent(object sender, CLIOperatorType operatorType, BackupRestoreErrorType errorType)
         {
             LogHelper.WriteLog("BackupWhatsAppDataViewModel.OperationFailed", operatorType + " " + errorType);
+            if (operatorType == CLIOperatorType.InstallOriginAndroidAppOperatorType)
+            {
+                this._reinstallFailed = true;
+            }
             if (errorType == BackupRestoreErrorType.ERROR_ADB_INSTALL_FAILED_USER_RESTRICTED || errorType == BackupRestoreErrorType.ERROR_OPPO_INSTALL_APK_FAILED)
             {
                 // The dialog's button retries the install once the phone allows it.
@@ -336,16 +364,12 @@ namespace WhatsApp.ViewModels
                 }
                 return;
             }
-            if (operatorType == CLIOperatorType.InstallOriginAndroidAppOperatorType)
-            {
-                this._reinstallFailed = true;
-            }
             this._backupInstance.Stop();
         }
 
         /// <summary>
-        /// The phone is handed back only when a device event shows it authorized again; until
-        /// then its state's dialog is shown.
+        /// A phone that is authorized is handed back at once (the engine asks again if ADB still
+        /// misses it); until then its state's dialog is shown.
         /// </summary>
         private void BackupInstance_RequestDeviceRebootCompleteEvent(object sender, Func<DeviceBaseInfo, int> deviceReconnectAction)
         {
@@ -353,13 +377,7 @@ namespace WhatsApp.ViewModels
             lock (this._deviceLock)
             {
                 this._deviceReconnect = deviceReconnectAction;
-                DeviceStatus status = ConnectManager.GetInstance().GetCurrentState();
-                if (status == DeviceStatus.Authorized_Connect)
-                {
-                    // ADB did not find the phone that was last seen authorized.
-                    status = DeviceStatus.Unknown_Connect;
-                }
-                ShowDeviceState(ConnectManager.GetInstance().GetCurrentInfo(), status);
+                ShowDeviceState(ConnectManager.GetInstance().GetCurrentInfo(), ConnectManager.GetInstance().GetCurrentState());
             }
         }
 
