@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Globalization;
 using System.IO;
 using System.Threading;
 using AndroidProc;
@@ -15,6 +16,7 @@ namespace WhatsApp.Tests
         {
             string config = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "config");
             var events = new BlockingCollection<string>();
+            var culture = CultureInfo.CurrentCulture;
             var manager = ConnectManager.GetInstance();
             manager.DeviceConnectedEvent += (s, e) => events.Add("connected " + e.SerialKey + " " + e.Info.Status);
             manager.DeviceStateChangeEvent += (s, e) => events.Add("changed " + e.SerialKey + " " + e.Info.Status);
@@ -33,6 +35,10 @@ namespace WhatsApp.Tests
                 Assert.Equal(DeviceStatus.Authorized_Connect, manager.GetCurrentState());
                 Assert.Equal("Maker(X1)", manager.DisplayDevice);
                 Assert.Equal((long)(3.5 * 1024 * 1024), manager.GetCurrentWhatsAppMediaSize());
+                // A culture whose decimal separator is a comma reads the phone's "3.5M" the same.
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                Assert.Equal((long)(3.5 * 1024 * 1024), manager.GetCurrentWhatsAppMediaSize());
+                CultureInfo.CurrentCulture = culture;
 
                 Directory.Delete(phone.Folder, true);
                 Assert.Equal("gone CM1 Unknown_Connect", Next(events));
@@ -40,6 +46,7 @@ namespace WhatsApp.Tests
             }
             finally
             {
+                CultureInfo.CurrentCulture = culture;
                 manager.StopDeviceConnect();
                 Directory.Delete(Path.Combine(config, "devices"), true);
             }

@@ -63,6 +63,9 @@ namespace WhatsApp.Tests
         [Fact]
         public void TwoChatsExportToOnePageWithEachHeaderAndTheMessagesInTimeOrder()
         {
+            // Dates are in the decryptor's en-US form, whatever the machine's culture.
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("en-GB");
             string folder = Phone.NewConfigFolder();
             string thumb = Path.Combine(folder, "thumb.jpg");
             File.WriteAllText(thumb, "jpeg");
@@ -73,7 +76,7 @@ namespace WhatsApp.Tests
                     Jid = "111@s.whatsapp.net", SessionType = WhatsAppSessionType.CHAT_NORMAL,
                     ChatMessages = new List<ChatMessage>
                     {
-                        new ChatMessage { Send_date = "2024-01-02 10:00:00", Type = ChatMsgType.ANDROID_MSG_CONTENT_TEXT, Content = "second <b>", Send_id = "111@s.whatsapp.net" },
+                        new ChatMessage { Send_date = "01/13/2024 10:00:00", Type = ChatMsgType.ANDROID_MSG_CONTENT_TEXT, Content = "second <b>", Send_id = "111@s.whatsapp.net" },
                         new ChatMessage { Send_date = "2024-01-01 10:00:00", Type = ChatMsgType.ANDROID_MSG_CONTENT_TEXT, Content = "first", Is_from_me = true },
                         new ChatMessage { Send_date = "2024-01-01 11:00:00", Type = ChatMsgType.ANDROID_MSG_CONTENT_NONE },
                         new ChatMessage { Send_date = "2024-01-02 11:00:00", Type = ChatMsgType.ANDROID_MSG_CONTENT_CONTACT_CARD, Content = ChatDb.Card },
@@ -95,7 +98,14 @@ namespace WhatsApp.Tests
             string page = Path.Combine(folder, "WhatsApp.html");
             bool stop = false;
 
-            WhatsApp.Helper.ChatSessionSerializer.ChatSessionToHtml(page, sessions, "X1", ref stop);
+            try
+            {
+                WhatsApp.Helper.ChatSessionSerializer.ChatSessionToHtml(page, sessions, "X1", ref stop);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
 
             string html = File.ReadAllText(page);
             Assert.StartsWith("<!DOCTYPE html>", html);

@@ -144,7 +144,8 @@ namespace WhatsApp.Controls
         {
             TS.UI.Presentations.DispatcherHelper.CheckBeginInvokeOnUI(() =>
             {
-                storyboard.Stop(this.ProgressStatus);
+                // Nothing spins before a storyboard has been built.
+                storyboard?.Stop(this.ProgressStatus);
             }
             );
         }
@@ -165,9 +166,12 @@ namespace WhatsApp.Controls
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             LogHelper.WriteLog("ProgressIndicationControl.UserControl_Loaded", "begin!");
-            // Every Loaded rebuilds the storyboard and replaces any storyboard BeginRotate created
-            // earlier.
-            InitRotate();
+            // The storyboard is built once, here or by an earlier BeginRotate, so a later Loaded
+            // keeps the one that is spinning.
+            if (null == storyboard)
+            {
+                InitRotate();
+            }
             _defaultBrush = tb_ProgressName.Foreground;
         }
 

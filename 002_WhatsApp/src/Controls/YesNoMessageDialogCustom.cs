@@ -26,8 +26,7 @@ namespace WhatsApp.Controls
             {
                 if (this.buyButton == null)
                 {
-                    // The initial caption comes from the btn_yes resource. The caption match in
-                    // ShowMessage reads this text.
+                    // The initial caption comes from the btn_yes resource; ShowMessage replaces it.
                     this.buyButton = base.CreateCloseDialogButton(Application.Current.FindResource("btn_yes").ToString(), true, false, MessageBoxResult.Yes);
                 }
                 return this.buyButton;
@@ -93,9 +92,8 @@ namespace WhatsApp.Controls
             win.Buttons = YesNoMessageDialogCustom.GetButtons(win, MessageBoxButton.YesNo);
             foreach (var btn in win.Buttons)
             {
-                // Matching is on the current caption text. Only a button reading exactly "Yes"
-                // gets txt1Button, and every other button gets txt2Button.
-                if (btn.Content.ToString() == "Yes")
+                // The Yes button gets txt1Button, and every other button gets txt2Button.
+                if (btn == win.BuyButton)
                 {
                     btn.Content = txt1Button;
                 }
@@ -128,7 +126,7 @@ namespace WhatsApp.Controls
             win.Buttons = YesNoMessageDialogCustom.GetButtons(win, MessageBoxButton.YesNo);
             foreach (var btn in win.Buttons)
             {
-                if (btn.Content.ToString() == "Yes")
+                if (btn == win.BuyButton)
                 {
                     btn.Content = txt1Button;
                 }

@@ -44,12 +44,11 @@ namespace WhatsApp.Dialogs
 			OnLanguageChanged(LanguageHelper.CurrentLanguageName);
 			// The notice is built once, from whichever device ConnectManager reports when the
 			// dialog is constructed. It is not refreshed afterwards.
-			DeviceBaseInfo deviceInfo = ConnectManager.GetInstance().GetCurrentInfo();
 			string text = string.Empty;
 			text = GetRDString("android_device_disconnected_text_tips");
 			// The localized string must hold a {0} slot. It is filled as Manufacture(Model):
-			// Manufacture "Maker" and Model "M1" give "Maker(M1)".
-			text = string.Format(text, deviceInfo.Manufacture + "(" + deviceInfo.Model + ")");
+			// Manufacture "Maker" and Model "M1" give "Maker(M1)", and no device gives "".
+			text = string.Format(text, ConnectManager.GetInstance().DisplayDevice);
 			tb_deviceDisconnect.Text = text;
 		}
 

@@ -117,11 +117,11 @@ namespace WhatsApp.Helper
 
                     if (session.ChatMessages != null)
                     {
-                        // Send_date is parsed with the machine's current culture. A string that
-                        // does not parse throws out of this method, since nothing here catches it,
-                        // and no file is written. OrderBy is stable, so messages with equal times
-                        // keep their stored order.
-                        foreach (ChatMessage msg in session.ChatMessages.OrderBy(p => DateTime.Parse(p.Send_date)))
+                        // Send_date is parsed with en-US rules, whatever the machine's culture. A
+                        // string that does not parse throws out of this method, since nothing here
+                        // catches it, and no file is written. OrderBy is stable, so messages with
+                        // equal times keep their stored order.
+                        foreach (ChatMessage msg in session.ChatMessages.OrderBy(p => DateTime.Parse(p.Send_date, System.Globalization.CultureInfo.CreateSpecificCulture("en-US"))))
                         {
                             // Stops only the rest of this session. The outer check then ends the
                             // session loop, and the partial page is still written.
@@ -1272,14 +1272,12 @@ namespace WhatsApp.Helper
                                             }
                                             break;
                                     }
-                                    // The session part is scaled to 0–100 but the message part is
-                                    // a plain fraction from 0 to 1. With 3 sessions, at message 5
-                                    // of 10 in session 2 this gives 2/3*100 + 5/10 = 66.67 + 0.5 =
-                                    // 67.17. sessionIndex starts at 1, so the first report is
-                                    // already above 33.33 here. Neither count can be zero inside
-                                    // these loops. Filtered-out messages and the continue case
-                                    // report nothing.
-                                    double percent = Convert.ToDouble(sessionIndex) / Convert.ToDouble(data.Count) * 100 + (Convert.ToDouble(chatIndex) / Convert.ToDouble(session.ChatMessages.Count));
+                                    // The sessions done so far plus this session's share of
+                                    // messages, scaled to 0–100. With 3 sessions, at message 5 of
+                                    // 10 in session 2 this gives (1 + 5/10)/3*100 = 50. Neither
+                                    // count can be zero inside these loops. Filtered-out messages
+                                    // and the continue case report nothing.
+                                    double percent = (Convert.ToDouble(sessionIndex - 1) + Convert.ToDouble(chatIndex) / Convert.ToDouble(session.ChatMessages.Count)) / Convert.ToDouble(data.Count) * 100;
                                     if(ProgressAction != null)
                                     {
                                         ProgressAction(percent);
@@ -1296,7 +1294,8 @@ namespace WhatsApp.Helper
                         mainDiv.AddElement(chatDiv);
                         body.AddElement(mainDiv);
 
-                        // A subject always wins as the page name. Without one, groups and
+                        // A subject always wins as the page name, numbered like the others when a
+                        // page of that name is already there. Without one, groups and
                         // broadcasts are numbered "Group1.html", "Group2.html" and so on. A
                         // one-to-one chat uses the looked-up user name if there is a Jid,
                         // otherwise "User". A null lookup result concatenates as an empty string,
@@ -1321,12 +1320,13 @@ namespace WhatsApp.Helper
                         }
                         else
                         {
-                            // No separator is inserted, so folder "C:\out" and subject "Team" give
-                            // "C:\outTeam.html". The next line rebuilds the path from targetFolder
-                            // and TSGetFileName of this string. No existence check is made here,
-                            // so two sessions with the same subject write to the same file and the
-                            // later one wins.
-                            htmlFileName = targetFolder + session.Subject + ".html";
+                            // Folder "C:\out" and subject "Team" give "C:\out\Team.html"; a second
+                            // session named "Team" gets "C:\out\Team1.html".
+                            htmlFileName = Path.Combine(targetFolder, session.Subject + ".html");
+                            if (File.Exists(htmlFileName))
+                            {
+                                htmlFileName = GenerateFileName(targetFolder, session.Subject, 1);
+                            }
                         }
                         // Every branch ends up rooted at targetFolder. GenerateFileName already
                         // returns a full path, and this line recombines it.

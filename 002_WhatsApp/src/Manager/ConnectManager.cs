@@ -1,5 +1,6 @@
 using System.IO;
 using System;
+using System.Globalization;
 using AndroidProc;
 using WhatsApp.Helper;
 using System.Windows;
@@ -255,6 +256,9 @@ namespace WhatsApp.Manager
             string strsize = string.Empty;
             if (service.AdbGetTargetDirectorySize(WhatsappMedia, out strsize) == AdbSdkError.AdbSdkSucceed && !string.IsNullOrEmpty(strsize))
             {
+                // Only the size before the path is read, e.g. "4.4K /sdcard/WhatsApp/Media" gives
+                // "4.4K"; it is written with a dot whatever the culture.
+                strsize = strsize.Trim().Split(' ', '\t')[0];
                 // G is checked before K and M, so text containing G is always read as gigabytes.
                 if (strsize.Contains("G"))
                 {
@@ -262,7 +266,7 @@ namespace WhatsApp.Manager
                     // "2.5G" parses 2.5 and gives 2.5 * 1024^3 = 2684354560.
                     strsize = strsize.Remove(strsize.LastIndexOf("G"));
                     double retsize = 0;
-                    if (double.TryParse(strsize, out retsize))
+                    if (double.TryParse(strsize, NumberStyles.Float, CultureInfo.InvariantCulture, out retsize))
                     {
                         ret = Convert.ToInt64(retsize * 1024 * 1024 * 1024);
                     }
@@ -271,7 +275,7 @@ namespace WhatsApp.Manager
                 {
                     strsize = strsize.Remove(strsize.LastIndexOf("K"));
                     double retsize = 0;
-                    if (double.TryParse(strsize, out retsize))
+                    if (double.TryParse(strsize, NumberStyles.Float, CultureInfo.InvariantCulture, out retsize))
                     {
                         // Convert.ToInt64 rounds to the nearest value, e.g. "4.4K" gives 4.4 *
                         // 1024 = 4505.6, stored as 4506.
@@ -282,7 +286,7 @@ namespace WhatsApp.Manager
                 {
                     strsize = strsize.Remove(strsize.LastIndexOf("M"));
                     double retsize = 0;
-                    if (double.TryParse(strsize, out retsize))
+                    if (double.TryParse(strsize, NumberStyles.Float, CultureInfo.InvariantCulture, out retsize))
                     {
                         // For example, "2.5M" gives 2.5 * 1024 * 1024 = 2621440.
                         ret = Convert.ToInt64(retsize * 1024 * 1024);

@@ -50,8 +50,9 @@ namespace WhatsApp.ViewModels
                 return new RelayCommand((p) =>
                 {
                     // Backup only starts from an authorized ADB connection; any other state just
-                    // logs and leaves the page as it is.
-                    if (_deviceBaseInfo.Status != AndroidProc.DeviceStatus.Authorized_Connect)
+                    // logs and leaves the page as it is. With no device cached yet,
+                    // CheckInstallWhatsApp looks it up again.
+                    if (_deviceBaseInfo != null && _deviceBaseInfo.Status != AndroidProc.DeviceStatus.Authorized_Connect)
                     {
                         LogHelper.WriteLog("ConnectedViewModel.StartBackupCommand this._deviceBaseInfo.Status = {0}", _deviceBaseInfo.Status.ToString());
                         return;

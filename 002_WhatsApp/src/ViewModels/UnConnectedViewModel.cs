@@ -30,18 +30,33 @@ namespace WhatsApp.ViewModels
 
         int timeCount = 0;
 
+        /// <summary>
+        /// The model that follows the device events; a later visit to this page takes them over.
+        /// </summary>
+        static UnConnectedViewModel following = null;
+
         private ModernFrame _Frame;
         private BaseView baseView = null;
 
 
         #region 重写基类
         /// <summary>
-        /// Handlers are added on every activation, and this class never removes them.
+        /// Handlers are added on every activation and stay while the later pages are shown; the
+        /// model of an earlier visit removes its own and stops its counter.
         /// </summary>
         public override void OnActive()
         {
             Protocols.Protocols.SendRequestGA("WhatsAppOperationProcess", "UnRecognizeDevicePage", "");
 
+            UnConnectedViewModel previous = following;
+            following = this;
+            if (previous != null)
+            {
+                ConnectManager.GetInstance().DeviceConnectedEvent -= previous.DeviceManager_DeviceConnectedEvent;
+                ConnectManager.GetInstance().DeviceStateChangeEvent -= previous.DeviceManager_DeviceStatusChangedEvent;
+                ConnectManager.GetInstance().DeviceDisconnectEvent -= previous.DeviceManager_DeviceDisconnectedEvent;
+                previous.TimerCount?.Close();
+            }
             ConnectManager.GetInstance().DeviceConnectedEvent += new DeviceConnectedEventHandler(DeviceManager_DeviceConnectedEvent);
             ConnectManager.GetInstance().DeviceStateChangeEvent += new DeviceStatusChangedEventHandler(DeviceManager_DeviceStatusChangedEvent);
             ConnectManager.GetInstance().DeviceDisconnectEvent += new DeviceDisconnectedEventHandler(DeviceManager_DeviceDisconnectedEvent);
@@ -109,9 +124,10 @@ namespace WhatsApp.ViewModels
             var status = ConnectManager.GetInstance().GetCurrentState();
 
             // A connect event cancels a pending disconnect debounce, so a short USB drop does not
-            // send the user back to this page. The check is repeated inside the lock because the
+            // send the user back to this page, and a pending show-again of the guide, since this
+            // event routes the page itself. The check is repeated inside the lock because the
             // timer's own callback can clear it concurrently.
-            if (this.TimerDebounce != null)
+            if (this.TimerDebounce != null || this.TimerShowAgain != null)
             {
                 lock (debounceLock)
                 {
@@ -120,6 +136,12 @@ namespace WhatsApp.ViewModels
                         this.TimerDebounce.Stop();
                         this.TimerDebounce.Close();
                         this.TimerDebounce = null;
+                    }
+                    if (this.TimerShowAgain != null)
+                    {
+                        this.TimerShowAgain.Stop();
+                        this.TimerShowAgain.Close();
+                        this.TimerShowAgain = null;
                     }
                 }
             }
@@ -201,16 +223,19 @@ namespace WhatsApp.ViewModels
                         this.TimerDebounce.AutoReset = false;
                         this.TimerDebounce.Elapsed += (o, e) =>
                         {
-                            // A connect event may have cleared the timer after Elapsed was already
-                            // queued.
-                            if (TimerDebounce == null)
+                            lock (debounceLock)
                             {
-                                return;
-                            }
+                                // A connect event may have cleared the timer, or put a new one in
+                                // its place, after Elapsed was already queued.
+                                if (TimerDebounce != o)
+                                {
+                                    return;
+                                }
 
-                            this.TimerDebounce.Stop();
-                            this.TimerDebounce.Close();
-                            this.TimerDebounce = null;
+                                this.TimerDebounce.Stop();
+                                this.TimerDebounce.Close();
+                                this.TimerDebounce = null;
+                            }
 
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -242,7 +267,8 @@ namespace WhatsApp.ViewModels
             LogHelper.WriteLog("GetCurrentState:",curDeviceStatus.ToString() + ";args.Info.Status:" + args.Info.Status.ToString());
 
             // Falling back to MTP waits 2 s before showing the guide again. A repeat event
-            // restarts the wait, and moving to Unauthorized_Connect in the meantime cancels it.
+            // restarts the wait, and moving to Unauthorized_Connect or Authorized_Connect in the
+            // meantime cancels it.
             if (curDeviceStatus == DeviceStatus.mtpConnect)
             {
                 LogHelper.WriteLog("UnConnectedViewModel.DeviceManager_DeviceStatusChangedEvent", "MtpConnect");
@@ -254,14 +280,17 @@ namespace WhatsApp.ViewModels
                         this.TimerShowAgain.AutoReset = false;
                         this.TimerShowAgain.Elapsed += (o, e) =>
                         {
-                            if (TimerShowAgain == null)
+                            lock (debounceLock)
                             {
-                                return;
-                            }
+                                if (TimerShowAgain != o)
+                                {
+                                    return;
+                                }
 
-                            this.TimerShowAgain.Stop();
-                            this.TimerShowAgain.Close();
-                            this.TimerShowAgain = null;
+                                this.TimerShowAgain.Stop();
+                                this.TimerShowAgain.Close();
+                                this.TimerShowAgain = null;
+                            }
 
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -304,6 +333,16 @@ namespace WhatsApp.ViewModels
                 LogHelper.WriteLog("UnConnectedViewModel.DeviceManager_DeviceStatusChangedEvent", "AuthoredConnect");
 
                 ReportCanConnectDevice(args);
+
+                lock (debounceLock)
+                {
+                    if (this.TimerShowAgain != null)
+                    {
+                        this.TimerShowAgain.Stop();
+                        this.TimerShowAgain.Close();
+                        this.TimerShowAgain = null;
+                    }
+                }
 
                 if (ConnectManager.GetInstance().GetCurrentInfo().Manufacture.ToLower() == "xiaomi")
                 {

@@ -1010,10 +1010,8 @@ namespace WhatsApp.ViewModels
                                         case ChatMsgType.ANDROID_MSG_CONTENT_GROUP_REMOVEED:
                                             {
                                                 // Names of removed members are joined with commas
-                                                // and the trailing comma is cut. An empty
-                                                // System_Info array leaves the builder empty, so
-                                                // Remove(-1, 1) throws and the catch ends the whole
-                                                // parse.
+                                                // and the trailing comma is cut; an empty
+                                                // System_Info array gives an empty list.
                                                 StringBuilder sbDel = new StringBuilder();
                                                 if (lastChatMessage.System_Info != null)
                                                 {
@@ -1022,7 +1020,10 @@ namespace WhatsApp.ViewModels
                                                         sbDel.Append(ChatUserManager.GetInstance().GetUser(lastChatMessage.System_Info[idx]));
                                                         sbDel.Append(",");
                                                     }
-                                                    sbDel.Remove(sbDel.Length - 1, 1);
+                                                    if (sbDel.Length > 0)
+                                                    {
+                                                        sbDel.Remove(sbDel.Length - 1, 1);
+                                                    }
                                                 }
                                                 var name = ChatUserManager.GetInstance().GetUser(lastChatMessage.Send_id);
                                                 sessionInfo.Info = string.Format(GetLanguageString("whatapp_notice_removed"), name, sbDel.ToString());
@@ -1030,8 +1031,8 @@ namespace WhatsApp.ViewModels
                                             }
                                         case ChatMsgType.ANDROID_MSG_CONTENT_GROUP_ADD_IN:
                                             {
-                                                // Same comma join for added members, with the same
-                                                // exception when the array is empty.
+                                                // Same comma join for the members who joined;
+                                                // without a list, the sender is the one who joined.
                                                 StringBuilder sbItem = new StringBuilder();
                                                 if (lastChatMessage.System_Info != null)
                                                 {
@@ -1040,10 +1041,13 @@ namespace WhatsApp.ViewModels
                                                         sbItem.Append(ChatUserManager.GetInstance().GetUser(lastChatMessage.System_Info[idx]));
                                                         sbItem.Append(",");
                                                     }
-                                                    sbItem.Remove(sbItem.Length - 1, 1);
+                                                    if (sbItem.Length > 0)
+                                                    {
+                                                        sbItem.Remove(sbItem.Length - 1, 1);
+                                                    }
                                                 }
                                                 var name = ChatUserManager.GetInstance().GetUser(lastChatMessage.Send_id);
-                                                sessionInfo.Info = string.Format(GetLanguageString("whatapp_notice_added_group"), sbItem.ToString());
+                                                sessionInfo.Info = string.Format(GetLanguageString("whatapp_notice_added_group"), sbItem.Length > 0 ? sbItem.ToString() : name);
                                                 break;
                                             }
                                         case ChatMsgType.ANDROID_MSG_CONTENT_GROUP_CHANGE_SUBJECT:
@@ -1079,7 +1083,10 @@ namespace WhatsApp.ViewModels
                                                         sbAdd.Append(ChatUserManager.GetInstance().GetUser(lastChatMessage.System_Info[idx]));
                                                         sbAdd.Append(",");
                                                     }
-                                                    sbAdd.Remove(sbAdd.Length - 1, 1);
+                                                    if (sbAdd.Length > 0)
+                                                    {
+                                                        sbAdd.Remove(sbAdd.Length - 1, 1);
+                                                    }
                                                     sessionInfo.Info = string.Format(GetLanguageString("whatapp_notice_added"), sbAdd.ToString());
                                                 }
                                                 break;
@@ -1414,10 +1421,8 @@ namespace WhatsApp.ViewModels
                                 folderAttachmentInfo.Title = item.Name.TSGetFileName();
                                 folderAttachmentInfo.LocalPath = Path.Combine(GetLocalMediaPath(),folderAttachmentInfo.Title);
 
-                                DispatcherHelper.CheckBeginInvokeOnUI(()=>
-                                {
-                                    folderAttachmentInfo.Children = new AsyncObservableCollection<AttachmentInfo>();
-                                });
+                                // Built here, before FindFiles reads it; no view binds to it.
+                                folderAttachmentInfo.Children = new AsyncObservableCollection<AttachmentInfo>();
 
                                 _attachmentRoot.Children.Add(folderAttachmentInfo);//root children add.
 
@@ -1553,10 +1558,14 @@ namespace WhatsApp.ViewModels
                                 }
                                 // _downloadFileSize drives the estimate in GetRemainTime.
                                 // AttachmentCountTotal follows the count while scanning, and the
-                                // collection setters later reset AttachmentCount to it.
-                                this._downloadFileSize += tempInfo.Size;
-                                this.AttachmentCount++;
-                                this.AttachmentCountTotal = this.AttachmentCount;
+                                // collection setters later reset AttachmentCount to it. Up to five
+                                // folder tasks count at once, so they take turns.
+                                lock (this._attachmentRoot)
+                                {
+                                    this._downloadFileSize += tempInfo.Size;
+                                    this.AttachmentCount++;
+                                    this.AttachmentCountTotal = this.AttachmentCount;
+                                }
                             }
                             catch (Exception expm)
                             {
@@ -2112,7 +2121,7 @@ namespace WhatsApp.ViewModels
                                 // reset.
                                 if (p != null && !string.IsNullOrEmpty(p.ToString()))
                                 {
-                                    AsyncObservableCollection<SessionInfo> searchResult = SearchSession(p.ToString());
+                                    AsyncObservableCollection<SessionInfo> searchResult = SearchSession(p.ToString().ToLower());
                                     if (searchResult != null)
                                     {
                                         SessionInfos = new AsyncObservableCollection<SessionInfo>(searchResult);
@@ -2143,7 +2152,7 @@ namespace WhatsApp.ViewModels
                             {
                                 if (p != null && !string.IsNullOrEmpty(p.ToString()))
                                 {
-                                    AsyncObservableCollection<AttachmentInfo> searchResult = SearchAttachmentFolders(p.ToString());
+                                    AsyncObservableCollection<AttachmentInfo> searchResult = SearchAttachmentFolders(p.ToString().ToLower());
                                     if (searchResult != null)
                                     {
                                         this.AttachmentFolder = new AsyncObservableCollection<AttachmentInfo>(searchResult);
@@ -2171,7 +2180,7 @@ namespace WhatsApp.ViewModels
                             {
                                 if (p != null && !string.IsNullOrEmpty(p.ToString()))
                                 {
-                                    AsyncObservableCollection<AttachmentInfo> searchResult = SearchAttachmentFiles(p.ToString());
+                                    AsyncObservableCollection<AttachmentInfo> searchResult = SearchAttachmentFiles(p.ToString().ToLower());
                                     if (searchResult != null)
                                     {
                                         this.AttachmentFiles = new AsyncObservableCollection<AttachmentInfo>(searchResult);
@@ -2273,17 +2282,17 @@ namespace WhatsApp.ViewModels
                                 NavigationCommands.BrowseBack.Execute("/WhatsApp;component/Views/ConnectedView.xaml", _view as ModernFrame);
                             }
 
-                            // After a failed decryption, listing or pull, the whole BackupDbFolder
-                            // is deleted recursively, including the folders of other device
-                            // serials. Deletion errors are logged, and the flag is cleared either
-                            // way.
+                            // After a failed decryption, listing or pull, this phone's backup folder
+                            // is deleted recursively; other phones' backups stay. Deletion errors
+                            // are logged, and the flag is cleared either way.
                             if (_needCleanBackupFolder)
                             {
                                 try
                                 {
-                                    if (Directory.Exists(BackupManager.BackupDbFolder))
+                                    string deviceBackupFolder = Path.Combine(BackupManager.BackupDbFolder, ConnectManager.GetInstance().GetCurrentInfo().Serial);
+                                    if (Directory.Exists(deviceBackupFolder))
                                     {
-                                        Directory.Delete(BackupManager.BackupDbFolder, true);
+                                        Directory.Delete(deviceBackupFolder, true);
                                     }
                                 }
                                 catch (Exception exp)
@@ -2413,6 +2422,7 @@ namespace WhatsApp.ViewModels
 
             return Task.Factory.StartNew(() =>
             {
+                bool htmlFailed = false;
                 try
                 {
                     try
@@ -2458,7 +2468,9 @@ namespace WhatsApp.ViewModels
                     }
                     catch (Exception gex)
                     {
-                        // An HTML failure is logged, and the file export still runs.
+                        // An HTML failure is logged, and the file export still runs; the export
+                        // then does not count as a success.
+                        htmlFailed = true;
                         LogHelper.WriteLog("ExportTask", "Generate html failed.", gex);
                     }
 
@@ -2567,9 +2579,10 @@ namespace WhatsApp.ViewModels
                     LogHelper.WriteLog("ExportValue:", this.ExportValue.ToString());
                     LogHelper.WriteLog("ExportTask", string.Format("selectedFiles.Count {0}", _selectedFiles.Count));
                     string tip = string.Empty;
-                    // Equal counts mean success. This includes a chats-only export where both
-                    // counts are 0, because this test runs before the 0 test.
-                    if (this._exportedCount == this._selectedFiles.Count)
+                    // Equal counts mean success when the chats were written. This includes a
+                    // chats-only export where both counts are 0, because this test runs before
+                    // the 0 test.
+                    if (!htmlFailed && this._exportedCount == this._selectedFiles.Count)
                     {
                         tip = GetLanguageString("recover_data_title_succeed");
                     }
@@ -2613,8 +2626,8 @@ namespace WhatsApp.ViewModels
                 HashSet<SessionInfo> tmpSessions = new HashSet<SessionInfo>();
                 foreach (var item in tmpSessionInfos)
                 {
-                    // Fields are lowercased but searchKey is not, so only a lowercase key can
-                    // match text that contains capitals. Sessions matched by Title, Info or Time
+                    // Fields are lowercased to match the key, which the search command lowercases.
+                    // Sessions matched by Title, Info or Time
                     // come first in the result; sessions matched only by message content follow
                     // after the first loop.
                     if (!string.IsNullOrEmpty(item.Title) && item.Title.ToLower().Contains(searchKey))
@@ -2727,7 +2740,10 @@ namespace WhatsApp.ViewModels
                              sb.Append(", ");
                          }
                         );
-                        sb.Remove(sb.Length - 2, 2);
+                        if (info.ChatMembers.Count > 0)
+                        {
+                            sb.Remove(sb.Length - 2, 2);
+                        }
                     }
                 }
                 else
@@ -2770,7 +2786,10 @@ namespace WhatsApp.ViewModels
                              sb.Append(", ");
                          }
                         );
-                        sb.Remove(sb.Length - 2, 2);
+                        if (info.ChatMembers.Count > 0)
+                        {
+                            sb.Remove(sb.Length - 2, 2);
+                        }
                     }
                 }
                 else
@@ -2876,8 +2895,7 @@ namespace WhatsApp.ViewModels
             }
 
 
-            // Up to three attempts. Every failed attempt flags the backup for deletion, even when
-            // a later attempt succeeds.
+            // Up to three attempts. Only when all of them fail is the backup flagged for deletion.
             for (int i = 0; i < 3; i++)
             {
                 adbSdkError = adbService.AdbPullFileWithTimeOut(remote, local, 60000);
@@ -2887,9 +2905,12 @@ namespace WhatsApp.ViewModels
                 }
                 else
                 {
-                    _needCleanBackupFolder = true;//Clean back up.
                     LogHelper.WriteLog("GetFileFromDevice", "Pull " + remote + " from device to " + local + " failed, and result is " + adbSdkError);
                 }
+            }
+            if (adbSdkError != AdbSdkError.AdbSdkSucceed)
+            {
+                _needCleanBackupFolder = true;//Clean back up.
             }
         }
 

@@ -68,6 +68,7 @@ namespace WhatsApp.Views
                     _Frame = (sender as ModernFrame);
                 }
 
+                UserControl previousView = _currentView;
                 _currentView = (sender as ModernFrame).Content as UserControl;
                 LogHelper.WriteLog("MainView.PART_ContentFrame_Navigated", "Navigate to " + _currentView);
                 if (_currentView != null)
@@ -88,9 +89,9 @@ namespace WhatsApp.Views
                     {
                         _currentViewModel.OnDeactive();
                         _currentViewModel = null;
-                        // _currentView already holds the new page here, so this clears the new
-                        // page's DataContext. It stays null if no model is found below.
-                        _currentView.DataContext = null;
+                        // The page left behind lets go of its model; the new page keeps its own
+                        // DataContext unless a model is found below.
+                        previousView.DataContext = null;
                     }
 
                     _currentViewModel = this.GetViewModel(e.Source);

@@ -189,7 +189,8 @@ namespace WhatsApp.Views.Content
                             }
                         }
                         var btUser = ChatUserManager.GetInstance().GetUser(chatMessage.Send_id);
-                        PART_Content.Content = string.Format(GetLanguageString("whatapp_notice_added_group"), chatMessage.Content);
+                        // The members who joined; without a list, the sender is the one who joined.
+                        PART_Content.Content = string.Format(GetLanguageString("whatapp_notice_added_group"), sbadd.Length > 0 ? sbadd.ToString() : btUser);
                         break;
                     case ChatMsgType.ANDROID_MSG_CONTENT_GROUP_LEFT:
                         PART_GD.HorizontalAlignment = HorizontalAlignment.Center;

@@ -28,7 +28,7 @@ namespace WhatsApp.Views.Content
         public static readonly DependencyProperty ChangeFilterDataCommandProperty = DependencyProperty.Register("ChangeFilterDataCommand", typeof(System.Windows.Input.ICommand), typeof(WhatsAppSearchContent), new PropertyMetadata(null));
         public static readonly DependencyProperty SearchCommandProperty = DependencyProperty.Register("SearchCommand", typeof(System.Windows.Input.ICommand), typeof(WhatsAppSearchContent), new PropertyMetadata(null));
         public static readonly DependencyProperty ShowFilterProperty =
-            DependencyProperty.Register("ShowFilter", typeof(Boolean?), typeof(WhatsAppSearchContent), new PropertyMetadata(null, new PropertyChangedCallback(ShowFilterPropertyChanged)));
+            DependencyProperty.Register("ShowFilter", typeof(Boolean), typeof(WhatsAppSearchContent), new PropertyMetadata(false, new PropertyChangedCallback(ShowFilterPropertyChanged)));
         private BaseView _baseView;
         /// <summary>
         /// A public delegate field, not an event. Assigning it with = replaces any handler set
