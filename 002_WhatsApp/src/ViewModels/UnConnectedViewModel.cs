@@ -124,10 +124,9 @@ namespace WhatsApp.ViewModels
             var status = ConnectManager.GetInstance().GetCurrentState();
 
             // A connect event cancels a pending disconnect debounce, so a short USB drop does not
-            // send the user back to this page, and a pending show-again of the guide, since this
-            // event routes the page itself. The check is repeated inside the lock because the
+            // send the user back to this page. The check is repeated inside the lock because the
             // timer's own callback can clear it concurrently.
-            if (this.TimerDebounce != null || this.TimerShowAgain != null)
+            if (this.TimerDebounce != null)
             {
                 lock (debounceLock)
                 {
@@ -137,14 +136,10 @@ namespace WhatsApp.ViewModels
                         this.TimerDebounce.Close();
                         this.TimerDebounce = null;
                     }
-                    if (this.TimerShowAgain != null)
-                    {
-                        this.TimerShowAgain.Stop();
-                        this.TimerShowAgain.Close();
-                        this.TimerShowAgain = null;
-                    }
                 }
             }
+            // This event routes the page itself, so a pending show-again of the guide is dropped.
+            StopShowAgainTimer();
             // An MTP-only connection means USB debugging is off, so the user is taken to the
             // debugging guide.
             if (args.Info.Status == AndroidProc.DeviceStatus.mtpConnect)
@@ -311,18 +306,7 @@ namespace WhatsApp.ViewModels
                 LogHelper.WriteLog("UnConnectedViewModel.DeviceManager_DeviceStatusChangedEvent", "UnauthoredConnect");
                 ReportCanConnectDevice(args);
 
-                if (this.TimerShowAgain != null)
-                {
-                    lock (debounceLock)
-                    {
-                        if (this.TimerShowAgain != null)
-                        {
-                            this.TimerShowAgain.Stop();
-                            this.TimerShowAgain.Close();
-                            this.TimerShowAgain = null;
-                        }
-                    }
-                }
+                StopShowAgainTimer();
                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                 {
                     NavigationCommands.GoToPage.Execute("/WhatsApp;component/Views/AuthorizeView.xaml", this._Frame);
@@ -334,15 +318,7 @@ namespace WhatsApp.ViewModels
 
                 ReportCanConnectDevice(args);
 
-                lock (debounceLock)
-                {
-                    if (this.TimerShowAgain != null)
-                    {
-                        this.TimerShowAgain.Stop();
-                        this.TimerShowAgain.Close();
-                        this.TimerShowAgain = null;
-                    }
-                }
+                StopShowAgainTimer();
 
                 if (ConnectManager.GetInstance().GetCurrentInfo().Manufacture.ToLower() == "xiaomi")
                 {
@@ -363,6 +339,26 @@ namespace WhatsApp.ViewModels
             {
                 LogHelper.WriteLog("UnConnectedViewModel.DeviceManager_DeviceStatusChangedEvent", "OfflineConnect");
                 ReportCanConnectDevice(args);
+            }
+        }
+
+        /// <summary>
+        /// Cancels a pending show-again of the guide. The check is repeated inside the lock
+        /// because the timer's own callback can clear it concurrently.
+        /// </summary>
+        private void StopShowAgainTimer()
+        {
+            if (this.TimerShowAgain != null)
+            {
+                lock (debounceLock)
+                {
+                    if (this.TimerShowAgain != null)
+                    {
+                        this.TimerShowAgain.Stop();
+                        this.TimerShowAgain.Close();
+                        this.TimerShowAgain = null;
+                    }
+                }
             }
         }
 

@@ -2627,9 +2627,8 @@ namespace WhatsApp.ViewModels
                 foreach (var item in tmpSessionInfos)
                 {
                     // Fields are lowercased to match the key, which the search command lowercases.
-                    // Sessions matched by Title, Info or Time
-                    // come first in the result; sessions matched only by message content follow
-                    // after the first loop.
+                    // Sessions matched by Title, Info or Time come first in the result; sessions
+                    // matched only by message content follow after the first loop.
                     if (!string.IsNullOrEmpty(item.Title) && item.Title.ToLower().Contains(searchKey))
                     {
                         resSessionInfos.Add(item);
